@@ -11,6 +11,7 @@ using Org.BouncyCastle.Utilities.Encoders;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Asn1.X509;
 using System.Management;
+using X509Certificate = Org.BouncyCastle.X509.X509Certificate;
 
 namespace Xades
 {

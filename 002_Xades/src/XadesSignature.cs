@@ -830,22 +830,22 @@ namespace Xades
             // Status is the outer response status. Only Successful carries per-certificate data.
             switch (ocspResp.Status)
             {
-                case OcspRespGenerator.InternalError:
+                case OCSPRespGenerator.InternalError:
                     strResult = "An internal error occured in the OCSP Server!";
                     break;
-                case OcspRespGenerator.MalformedRequest:
+                case OCSPRespGenerator.MalformedRequest:
                     strResult = "Your request did not fit the RFC 2560 syntax!";
                     break;
-                case OcspRespGenerator.SigRequired:
+                case OCSPRespGenerator.SigRequired:
                     strResult = "Your request was not signed!";
                     break;
-                case OcspRespGenerator.TryLater:
+                case OCSPRespGenerator.TryLater:
                     strResult = "The server was too busy to answer you!";
                     break;
-                case OcspRespGenerator.Unauthorized:
+                case OCSPRespGenerator.Unauthorized:
                     strResult = "The server could not authenticate you!";
                     break;
-                case OcspRespGenerator.Successful:
+                case OCSPRespGenerator.Successful:
                     Org.BouncyCastle.Ocsp.BasicOcspResp o = (Org.BouncyCastle.Ocsp.BasicOcspResp)ocspResp.GetResponseObject();
 
                     // An unverified response is reported as such, and its certificate status is
