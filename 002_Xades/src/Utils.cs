@@ -708,7 +708,7 @@ namespace Xades
                     while (enumerator.MoveNext())
                     {
                         extension = enumerator.Current;
-                        if (extension.Oid.FriendlyName == "Uso de la clave")
+                        if (extension.Oid.Value == "2.5.29.15")
                         {
                             x509KeyUsageExtension = (X509KeyUsageExtension)extension;
                             if ((x509KeyUsageExtension.KeyUsages & X509KeyUsageFlags.DigitalSignature) == X509KeyUsageFlags.DigitalSignature)

@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Xml;
+using Stubs.Services;
+using Xunit;
+
+// The tests share one stand-in server and change the process-wide proxy and console: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Security.Tests
+{
+    static class StandIns
+    {
+        static readonly Lazy<StandInServer> server = new Lazy<StandInServer>(() =>
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var started = new StandInServer(port, Path.Combine(Path.GetTempPath(), "security-tests-" + Guid.NewGuid()), TextWriter.Synchronized(new StringWriter()));
+            Proxy = new WebProxy(started.BaseUrl);
+            return started;
+        });
+
+        public static WebProxy Proxy { get; private set; }
+
+        // The library's requests (the policy document and the licence server among them) reach the
+        // stand-in server as their proxy; Mono keeps a connection busy until its response is
+        // closed, which the library does not do.
+        public static StandInServer Server
+        {
+            get
+            {
+                StandInServer started = server.Value;
+                WebRequest.DefaultWebProxy = Proxy;
+                ServicePointManager.DefaultConnectionLimit = 1000;
+                return started;
+            }
+        }
+
+        public static XmlDocument Facturae()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<fe:Facturae xmlns:ds=\"http://www.w3.org/2000/09/xmldsig#\" xmlns:fe=\"http://www.facturae.es/Facturae/2009/v3.2/Facturae\">"
+                + "<FileHeader><SchemaVersion>3.2</SchemaVersion><Modality>I</Modality></FileHeader>"
+                + "<Invoices><Invoice><InvoiceHeader><InvoiceNumber>F001</InvoiceNumber></InvoiceHeader>"
+                + "<InvoiceTotals><InvoiceTotal>121.00</InvoiceTotal></InvoiceTotals></Invoice></Invoices></fe:Facturae>");
+            return doc;
+        }
+
+        public static string Error(Action action)
+        {
+            return Assert.Throws<Exception>(action).Message;
+        }
+    }
+}
