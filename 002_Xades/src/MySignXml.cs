@@ -52,7 +52,7 @@ namespace Xades
                         var uri = Consts.URI_XMLDSIGN;
                         var keyInfoDoc = new XmlDocument();
                         var keyInfoNode = keyInfoDoc.CreateElement(Consts.KeyInfo, uri);
-                        if (doc != null)
+                        if (doc?.DocumentElement != null)
                         {
                             // Copies the prefixed namespace declarations from the root onto
                             // KeyInfo, so its digest is computed in the same namespace context it

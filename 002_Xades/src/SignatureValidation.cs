@@ -289,6 +289,42 @@ namespace Xades
         /// <param name="xmlDoc"></param>
         public void ValidarCompleteRevocationRefs(XmlDocument xmlDoc)
         {
+            XmlElement xmlRevocationRefs = (XmlElement)xmlDoc.DocumentElement.GetElementsByTagName(Consts.CompleteRevocationRefs).Item(0);
+            if (xmlRevocationRefs == null)
+            {
+                xmlRevocationRefs = (XmlElement)xmlDoc.DocumentElement.GetElementsByTagName("xades:" + Consts.CompleteRevocationRefs).Item(0);
+            }
+            if (xmlRevocationRefs == null)
+            {
+                throw new Exception(Consts.NodeCompleteRevocationRefsNotExist);
+            }
+            XmlNodeList xmlOCSPRefs = xmlRevocationRefs.GetElementsByTagName(Consts.OCSPRef);
+            if (xmlOCSPRefs.Count == 0)
+            {
+                xmlOCSPRefs = xmlRevocationRefs.GetElementsByTagName("xades:" + Consts.OCSPRef);
+            }
+            XmlNodeList xmlCRLRefs = xmlRevocationRefs.GetElementsByTagName(Consts.CRLRef);
+            if (xmlCRLRefs.Count == 0)
+            {
+                xmlCRLRefs = xmlRevocationRefs.GetElementsByTagName("xades:" + Consts.CRLRef);
+            }
+            if (xmlOCSPRefs.Count < 1 && xmlCRLRefs.Count < 1)
+            {
+                throw new Exception(Consts.ErrorCRLOCSPNotFound);
+            }
+            DateTime fechaTSP = Convert.ToDateTime(obtenerFechaTSP(xmlDoc));
+            foreach (XmlElement xmlOCSPRef in xmlOCSPRefs)
+            {
+                XmlElement xmlProducedAt = (XmlElement)xmlOCSPRef.GetElementsByTagName(Consts.ProducedAt).Item(0);
+                if (xmlProducedAt == null)
+                {
+                    xmlProducedAt = (XmlElement)xmlOCSPRef.GetElementsByTagName("xades:" + Consts.ProducedAt).Item(0);
+                }
+                if (Convert.ToDateTime(xmlProducedAt.InnerText) < fechaTSP)
+                {
+                    throw new Exception(Consts.ErrorOCSPDate);
+                }
+            }
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -15,46 +14,6 @@ namespace Security.Tests
     {
         readonly StandInServer server = StandIns.Server;
         readonly XadesSignature firma = new XadesSignature();
-
-        // Answers the certificate picker with the number of the line that shows the wanted
-        // certificate, or with nothing.
-        class Picker : TextReader
-        {
-            readonly StringWriter shown;
-            readonly string thumbprint;
-
-            public Picker(StringWriter shown, string thumbprint)
-            {
-                this.shown = shown;
-                this.thumbprint = thumbprint;
-            }
-
-            public override string ReadLine()
-            {
-                if (thumbprint == null)
-                    return "";
-                string line = shown.ToString().Split('\n').First(l => l.Contains(thumbprint));
-                return line.Substring(0, line.IndexOf('.'));
-            }
-        }
-
-        static T WithConsole<T>(string thumbprint, Func<T> action)
-        {
-            TextReader oldIn = Console.In;
-            TextWriter oldOut = Console.Out;
-            var shown = new StringWriter();
-            Console.SetOut(shown);
-            Console.SetIn(new Picker(shown, thumbprint));
-            try
-            {
-                return action();
-            }
-            finally
-            {
-                Console.SetIn(oldIn);
-                Console.SetOut(oldOut);
-            }
-        }
 
         void AssertSignedBy(XmlDocument doc, X509Certificate2 signer)
         {
@@ -73,7 +32,7 @@ namespace Security.Tests
             X509Certificate2 signer = server.Ca.Signer;
 
             var picked = StandIns.Facturae();
-            WithConsole(signer.Thumbprint, () => { firma.XadesEpes(picked, "emisor", "FactOffice"); return 0; });
+            StandIns.WithConsole(signer.Thumbprint, () => firma.XadesEpes(picked, "emisor", "FactOffice"));
             AssertSignedBy(picked, signer);
 
             var given = StandIns.Facturae();
@@ -114,7 +73,7 @@ namespace Security.Tests
         public void NoCertificateEndsInErrorCertificateNull()
         {
             var doc = StandIns.Facturae();
-            Assert.Equal("ErrorCertificateNull", WithConsole(null, () => StandIns.Error(() => firma.XadesEpes(doc, "emisor", "FactOffice"))));
+            StandIns.WithConsole(null, () => Assert.Equal("ErrorCertificateNull", StandIns.Error(() => firma.XadesEpes(doc, "emisor", "FactOffice"))));
             Assert.Equal("ErrorCertificateNull", StandIns.Error(() => firma.XadesEpes(doc, "emisor", "CN=Nadie, O=Ninguna, C=ES", "FactOffice")));
         }
 

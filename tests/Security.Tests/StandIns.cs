@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Xml;
@@ -48,6 +49,48 @@ namespace Security.Tests
                 + "<Invoices><Invoice><InvoiceHeader><InvoiceNumber>F001</InvoiceNumber></InvoiceHeader>"
                 + "<InvoiceTotals><InvoiceTotal>121.00</InvoiceTotal></InvoiceTotals></Invoice></Invoices></fe:Facturae>");
             return doc;
+        }
+
+        // Answers the certificate picker with the number of the line that shows the wanted
+        // certificate, or with nothing.
+        class Picker : TextReader
+        {
+            readonly StringWriter shown;
+            readonly string thumbprint;
+
+            public Picker(StringWriter shown, string thumbprint)
+            {
+                this.shown = shown;
+                this.thumbprint = thumbprint;
+            }
+
+            public override string ReadLine()
+            {
+                if (thumbprint == null)
+                    return "";
+                string line = shown.ToString().Split('\n').First(l => l.Contains(thumbprint));
+                return line.Substring(0, line.IndexOf('.'));
+            }
+        }
+
+        // Runs the action with the console's input answering the picker; returns what it wrote.
+        public static string WithConsole(string thumbprint, Action action)
+        {
+            TextReader oldIn = Console.In;
+            TextWriter oldOut = Console.Out;
+            var shown = new StringWriter();
+            Console.SetOut(shown);
+            Console.SetIn(new Picker(shown, thumbprint));
+            try
+            {
+                action();
+                return shown.ToString();
+            }
+            finally
+            {
+                Console.SetIn(oldIn);
+                Console.SetOut(oldOut);
+            }
         }
 
         public static string Error(Action action)
