@@ -4,7 +4,6 @@ using System.Configuration.Install;
 using System.ComponentModel;
 using Microsoft.VisualStudio.Tools.Applications;
 using Microsoft.VisualStudio.Tools.Office.Runtime.Security;
-using Microsoft.VisualStudio.Tools.Office.Runtime;
 using System.IO;
 
 namespace ManifestCustomActions

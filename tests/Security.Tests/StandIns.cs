@@ -20,7 +20,7 @@ namespace Security.Tests
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            var started = new StandInServer(port, Path.Combine(Path.GetTempPath(), "security-tests-" + Guid.NewGuid()), TextWriter.Synchronized(new StringWriter()));
+            var started = new StandInServer(port, Path.Combine(Path.GetTempPath(), "security-tests"), TextWriter.Synchronized(new StringWriter()));
             Proxy = new WebProxy(started.BaseUrl);
             return started;
         });
