@@ -82,11 +82,7 @@ namespace Security.Tests
         {
             var doc = StandIns.Facturae();
             X509Certificate2 signer = server.Ca.Signer;
-            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            WebRequest.DefaultWebProxy = new WebProxy("http://localhost:" + closedPort);
+            WebRequest.DefaultWebProxy = new WebProxy("http://localhost:" + StandIns.FreePort());
             try
             {
                 Assert.Equal("ErrorCheckPolicy", StandIns.Error(() => firma.XadesEpes(doc, "emisor", signer, "FactOffice")));

@@ -16,16 +16,21 @@ namespace Security.Tests
     {
         static readonly Lazy<StandInServer> server = new Lazy<StandInServer>(() =>
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var started = new StandInServer(port, Path.Combine(Path.GetTempPath(), "security-tests"), TextWriter.Synchronized(new StringWriter()));
+            var started = new StandInServer(FreePort(), Path.Combine(Path.GetTempPath(), "security-tests"), TextWriter.Synchronized(new StringWriter()));
             Proxy = new WebProxy(started.BaseUrl);
             return started;
         });
 
         public static WebProxy Proxy { get; private set; }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
 
         // The library's requests (the policy document and the licence server among them) reach the
         // stand-in server as their proxy; Mono keeps a connection busy until its response is
