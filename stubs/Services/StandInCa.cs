@@ -68,7 +68,15 @@ namespace Stubs.Services
             };
             var signerUsage = new KeyUsage(KeyUsage.DigitalSignature | KeyUsage.NonRepudiation);
 
-            AsymmetricCipherKeyPair signerKeys = NewKeyPair();
+            AsymmetricCipherKeyPair signerKeys;
+            RsaPrivateCrtKeyParameters k;
+            // Mono's certificate store drops a key whose D, DP, DQ or QInv, padded as Mono exports it, starts with a zero byte.
+            do
+            {
+                signerKeys = NewKeyPair();
+                k = (RsaPrivateCrtKeyParameters)signerKeys.Private;
+            }
+            while (k.Exponent.BitLength <= k.Modulus.BitLength - 8 || new[] { k.DP, k.DQ, k.QInv }.Any(v => v.BitLength <= k.Modulus.BitLength / 2 - 8));
             X509Certificate signer = Issue(new X509Name(Organization + ", CN=Security Stand-in Signer"), signerKeys.Public, now.AddYears(2), signerUsage, revocationSources);
             SignerPfx = WritePfx(Path.Combine(folder, "signer.pfx"), signer, signerKeys.Private);
 
