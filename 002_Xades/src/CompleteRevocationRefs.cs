@@ -189,6 +189,10 @@ namespace Xades
                             byte[] bytes = ms.ToArray();
 
                             ocspResponse = new OcspResp(bytes);
+                            if (ocspResponse.Status != OcspRespStatus.Successful)
+                            {
+                                return false;
+                            }
 
                             listaOCSP.Add(ocspResponse);
                             return true;
@@ -248,7 +252,8 @@ namespace Xades
             X509Certificate[] certificados = OcspBasic.GetCerts();
             try
             {
-                byName.InnerText = Utils.obtenerIssuerName(certificados[0].SubjectDN.ToString(false, X509Name.RFC2253Symbols));
+                X509Name responder = certificados != null && certificados.Length > 0 ? certificados[0].SubjectDN : OcspBasic.ResponderId.ToAsn1Object().Name;
+                byName.InnerText = Utils.obtenerIssuerName(responder.ToString(false, X509Name.RFC2253Symbols));
             }
             catch (Exception e)
             {
@@ -383,17 +388,18 @@ namespace Xades
                 // Decodificamos la extension crlExtension
                 var decode = new DerSequence((Asn1Encodable)Asn1Object.FromByteArray(crlExtension.RawData));
 
-                // convertimos los bytes de la extension a un string
-                string acceso = ASCIIEncoding.ASCII.GetString(crlExtension.RawData);
-
-                string[] ListAccess = acceso.Split('?');
-
                 List<String> ListCRL = new List<string>();
 
-                for (int i = 0; i < ListAccess.Length; i++) {
-                    if (ListAccess[i].Length > 7)
+                // Tomamos las URI de cada punto de distribución
+                foreach (DistributionPoint punto in CrlDistPoint.GetInstance(decode[0]).GetDistributionPoints()) {
+                    if (punto.DistributionPointName != null && punto.DistributionPointName.PointType == DistributionPointName.FullName)
                     {
-                        ListCRL.Add(ListAccess[i].Substring(1));
+                        foreach (GeneralName nombre in GeneralNames.GetInstance(punto.DistributionPointName.Name).GetNames()) {
+                            if (nombre.TagNo == GeneralName.UniformResourceIdentifier)
+                            {
+                                ListCRL.Add(DerIA5String.GetInstance(nombre.Name).GetString());
+                            }
+                        }
                     }
                 }
                 return ListCRL;

@@ -102,11 +102,7 @@ namespace Xades
         public static string Qualifier = "Qualifier";
         public static string Description = "Description";
         public static string SigPolicyHash = "SigPolicyHash";
-        /// <summary>
-        /// This starts with a lowercase letter, unlike the other element names here. XML names are
-        /// case-sensitive, so this exact spelling is what gets written or looked up.
-        /// </summary>
-        public static string SignerRole = "signerRole";
+        public static string SignerRole = "SignerRole";
         public static string ClaimedRoles = "ClaimedRoles";
         public static string ClaimedRole = "ClaimedRole";
         public static string SigningCertificate = "SigningCertificate";

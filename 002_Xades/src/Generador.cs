@@ -350,7 +350,7 @@ namespace Xades
                 this.identifier = doc.CreateElement("Identifier", namespace1);
                 this.description = doc.CreateElement("Description", namespace1);
                 this.sigPolicyHash = doc.CreateElement("SigPolicyHash", namespace1);
-                this.signerRole = doc.CreateElement("signerRole", namespace1);
+                this.signerRole = doc.CreateElement("SignerRole", namespace1);
                 this.claimedRoles = doc.CreateElement("ClaimedRoles", namespace1);
                 this.claimedRole = doc.CreateElement("ClaimedRole", namespace1);
 
@@ -473,7 +473,7 @@ namespace Xades
                 this.identifier = doc.CreateElement("Identifier", namespace1);
                 this.description = doc.CreateElement("Description", namespace1);
                 this.sigPolicyHash = doc.CreateElement("SigPolicyHash", namespace1);
-                this.signerRole = doc.CreateElement("signerRole", namespace1);
+                this.signerRole = doc.CreateElement("SignerRole", namespace1);
                 this.claimedRoles = doc.CreateElement("ClaimedRoles", namespace1);
                 this.claimedRole = doc.CreateElement("ClaimedRole", namespace1);
 
@@ -610,6 +610,8 @@ namespace Xades
                 this.sph.setDigestValue(dv2);
                 this.spid.setDescription(desc);
                 this.spid.setIdenfier(id);
+                this.spide.setSigPolicyId(spid);
+                this.spide.setSigPolicyHast(sph);
                 this.spi.setSignaturePolicyId(spide);
                 this.iss.setX509IssuerName(x509Ina);
                 this.iss.setX509SerialNumber(x509Inu);

@@ -108,9 +108,8 @@ namespace Xades
                 {
                     xmlString += listName[i];
                 }
-                // Only the first child element is kept. If more elements follow inside this
-                // element, they are not covered by the hash.
-                xmlString = xmlString + ">" + signElement.ChildNodes[0].OuterXml + "</SignatureTimeStamp>";
+                // The whole inner XML is kept, so the token is covered whatever precedes it.
+                xmlString = xmlString + ">" + signElement.InnerXml + "</SignatureTimeStamp>";
                 xmlDoc2.LoadXml(xmlString);
                 canonST.LoadInput(xmlDoc2);
                 using (StreamReader reader = new StreamReader((Stream)canonST.GetOutput()))
@@ -154,8 +153,7 @@ namespace Xades
                 {
                     xmlString += listName[i];
                 }
-                // Unlike the blocks above, the whole inner XML is kept, so every revocation
-                // reference is covered.
+                // The whole inner XML is kept, so every revocation reference is covered.
                 xmlString = xmlString + ">" + signElement.InnerXml + "</CompleteRevocationRefs>";
                 xmlDoc2.LoadXml(xmlString);
                 canonST.LoadInput(xmlDoc2);
@@ -168,10 +166,8 @@ namespace Xades
             // The order of concatenation decides the hash, so it must not change. Missing parts
             // add nothing to the hashed text.
             var xmlBinary = cValue + cstmValue + ccrValue + crValue;
-            // ASCII encoding turns any non-ASCII character in the canonical text into '?' before
-            // hashing.
-            System.Text.ASCIIEncoding ascii = new System.Text.ASCIIEncoding();
-            var sha1 = Utils.getSHA1(ascii.GetBytes(xmlBinary));
+            // The canonical text is hashed as UTF-8, the encoding of canonical XML.
+            var sha1 = Utils.getSHA1(Encoding.UTF8.GetBytes(xmlBinary));
             TimeStampResponse tsp = Utils.getTSResponse(sha1, user, password, urlTSA);
             // When no response arrives, the element is still appended with an empty
             // EncapsulatedTimeStamp.

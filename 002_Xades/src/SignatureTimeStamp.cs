@@ -92,16 +92,14 @@ namespace Xades
             if (espacioDeNombre)
             {
                 xmlString = xmlRecibido.OuterXml;
-                int index = xmlString.IndexOf(">") - 1;
+                int index = xmlString.IndexOf(">");
                 string concatNamespaces = "";
                 for (int i = 0; i < namespaces.Count; i++)
                 {
                     concatNamespaces += namespaces[i];
                 }
 
-                // String.Insert returns a new string, and its result is not assigned, so xmlString
-                // keeps the plain OuterXml without the namespaces.
-                xmlString.Insert(index, concatNamespaces);
+                xmlString = xmlString.Insert(index, concatNamespaces);
             }
             else
             {
@@ -115,8 +113,8 @@ namespace Xades
                 xmlString += ">" + xmlRecibido.ChildNodes[0].Value + "</SignatureValue>";
             }
             
-            // ASCII encoding turns non-ASCII characters into question marks before hashing.
-            ASCIIEncoding encoding = new ASCIIEncoding();
+            // The text is hashed as UTF-8, the encoding of canonical XML.
+            UTF8Encoding encoding = new UTF8Encoding();
             byte[] valor = Utils.getSHA1(encoding.GetBytes(xmlString));
 
             try

@@ -185,7 +185,7 @@ namespace Xades
                     throw new Exception(Consts.MalformedTimeStampSTS);
                 }
 
-                if (genTime >= DateTime.Now)
+                if (genTime >= DateTime.UtcNow || !ValidarFirmaTimeStamp(xmlTimeStamp.InnerText))
                 {
                     throw new Exception(Consts.TimeStampSTSNotValid);
                 }
@@ -193,6 +193,26 @@ namespace Xades
             else
             {
                 throw new Exception(Consts.NodeSignatureTimeStampNotExist);
+            }
+        }
+
+        /// <summary>
+        /// Metodo para comprobar que el sello lo firma una autoridad de sellado de confianza
+        /// </summary>
+        /// <param name="sello"></param>
+        private bool ValidarFirmaTimeStamp(string sello)
+        {
+            try
+            {
+                TimeStampToken timeStampToken = new TimeStampToken(new CmsSignedData(Convert.FromBase64String(sello)));
+                Org.BouncyCastle.X509.X509Certificate certTSA = timeStampToken.GetCertificates("Collection").GetMatches(timeStampToken.SignerID).Cast<Org.BouncyCastle.X509.X509Certificate>().First();
+                timeStampToken.Validate(certTSA);
+                certTSA.Verify(Utils.ReadCertificate(Utils.BuscarCertificado(new X509Certificate2(certTSA.GetEncoded()))).GetPublicKey());
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
             }
         }
 
@@ -361,7 +381,7 @@ namespace Xades
                     throw new Exception(Consts.MalformedTimeStampSARTS);
                 }
 
-                if (genTime >= DateTime.Now)
+                if (genTime >= DateTime.UtcNow || !ValidarFirmaTimeStamp(xmlTimeStamp.InnerText))
                 {
                     throw new Exception(Consts.TimeStampSARTSNotValid);
                 }
@@ -532,12 +552,16 @@ namespace Xades
             for (int i = 0; i < listaOCSPRevocationValues.Count; i++)
             {
                 BasicOcspResp resp = (BasicOcspResp)listaOCSPRevocationValues.ElementAt(i).GetResponseObject();
-                Org.BouncyCastle.X509.X509Certificate[] certs = resp.GetCerts();
-                X509Certificate2 certOCSP = new X509Certificate2(certs[0].GetEncoded());
                 for (int j = 0; j < listaCertificateValues.Count; j++)
                 {
-                    if (listaCertificateValues.ElementAt(j).Issuer.Equals(certOCSP.Issuer))
+                    X509Certificate2 emisor = Utils.BuscarCertificado(listaCertificateValues.ElementAt(j));
+                    if (emisor != null && Utils.VerificarFirmaOCSP(resp, Utils.ReadCertificate(emisor)))
                     {
+                        if (resp.Responses.Any(r => r.GetCertStatus() is RevokedStatus))
+                        {
+                            throw new Exception(Consts.ErrorCertificateRevoked);
+                        }
+
                         DateTime fechaOCSP = Convert.ToDateTime(resp.ProducedAt.ToString("yyyy-MM-ddTHH:mm:ss"));
                         DateTime fechaTSP = Convert.ToDateTime(obtenerFechaTSP(xmlDocument));
                         if (fechaOCSP < fechaTSP)
@@ -561,6 +585,18 @@ namespace Xades
 
                         if (bouncyCert.IssuerDN.ToString().Equals(listaCRLRevocationValues.ElementAt(i).IssuerDN.ToString()))
                         {
+                            try
+                            {
+                                listaCRLRevocationValues.ElementAt(i).Verify(Utils.ReadCertificate(Utils.BuscarCertificado(listaCertificateValues.ElementAt(j))).GetPublicKey());
+                            }
+                            catch (Exception)
+                            {
+                                throw new Exception(Consts.ErrorCheckOnLineCRL);
+                            }
+                            if (listaCRLRevocationValues.ElementAt(i).IsRevoked(bouncyCert))
+                            {
+                                throw new Exception(Consts.ErrorCertificateRevoked);
+                            }
                             DateTime fechaTSP = Convert.ToDateTime(obtenerFechaTSP(xmlDocument));
                             if (listaCRLRevocationValues.ElementAt(i).NextUpdate.Value < fechaTSP)
                             {

@@ -48,16 +48,15 @@ namespace Xades
 
                 XmlDocument xmlSignedProperties = new XmlDocument();
 
-                // The first copy of the signed properties gets the root's non-default attributes
+                // The first copy of the signed properties gets the root's namespace declarations
                 // when enveloped and stamps the signing time into the shared field; the second
-                // copy passes false so it reuses that same time string.
+                // copy reuses that same time string.
                 XmlElement elemSignedPropetriesEpes = getXmlSignedProperties_Epes(xmlSignedProperties, certificado, role, !detached, xmlDoc);
                 xmlSignedProperties.AppendChild(elemSignedPropetriesEpes);
 
                 XmlDocument xmlSignedProperties2 = new XmlDocument();
-                // This must run after the previous call, because with namespaces false the
-                // SigningTime is read from the field the first call wrote; reversing the order
-                // would leave it empty.
+                // This must run after the previous call, because the SigningTime is read from the
+                // field the first call wrote.
                 XmlElement elemSignedPropetriesEpes2 = getXmlSignedProperties_Epes(xmlSignedProperties2, certificado, role, false, xmlDoc);
                 xmlSignedProperties2.AppendChild(elemSignedPropetriesEpes2);
                 DataObject obj = getObjectSignedProperties(xmlSignedProperties2);
@@ -135,7 +134,7 @@ namespace Xades
                 xmlSignedProperties2.AppendChild(elemSignedPropetriesEpes2);
                 DataObject obj = getObjectSignedProperties(xmlSignedProperties2);
                 //Firmar
-                sign(xmlDoc, uriDoc, xmlSignedProperties, certificado, keyInfo, obj, detached, aplicacion);
+                sign(xmlDoc, uriDoc, xmlSignedProperties, certificado, keyInfo, obj, aplicacion, detached);
                 this.Correcto = true;
             }
             catch (Exception ex)
@@ -280,7 +279,7 @@ namespace Xades
 
             XmlElement xmlSigningTime = doc.CreateElement(Consts.SigningTime, XADES_URI);
             XmlAttribute xmldigestMethodAlgorithm = doc.CreateAttribute(Consts.Algorithm);
-            if (namespaces)
+            if (string.IsNullOrEmpty(fecha))
             {
                 // The format gives local time with offset, for example 2020-01-31T14:05:09+01:00.
                 // Fraction digits are left out so both copies compare equal as text.
@@ -357,7 +356,7 @@ namespace Xades
                 // enveloping document. The default xmlns is skipped.
                 for (int i = 0; i < xmlDoc.DocumentElement.Attributes.Count; i++)
                 {
-                    if (!xmlDoc.DocumentElement.Attributes[i].Name.Equals("xmlns"))
+                    if (xmlDoc.DocumentElement.Attributes[i].Name.StartsWith("xmlns:"))
                     {
                         XmlAttribute xmlAtt = doc.CreateAttribute(xmlDoc.DocumentElement.Attributes[i].Name);
                         xmlAtt.Value = xmlDoc.DocumentElement.Attributes[i].Value;
@@ -400,7 +399,7 @@ namespace Xades
                 o.Id = Consts.OBJECT_1;
                 XmlElement xmlAplicacion = xmlDoc.CreateElement(Consts.Aplicacion);
                 xmlAplicacion.InnerText = aplicacion;
-                o.Data = xmlAplicacion.ChildNodes;
+                o.Data = xmlAplicacion.SelectNodes(".");
 
                 //Rellenamos objeto DataObject que contiene información de la firma
                 obj.Id = Consts.OBJECT_2;
@@ -515,7 +514,7 @@ namespace Xades
 
         /// <summary>
         /// This overload skips the application check and takes the policy digest as an already
-        /// computed Base64 string instead of downloading it. It never sets Correcto.
+        /// computed Base64 string instead of downloading it.
         /// </summary>
         public SignatureXadesEpes(XmlDocument xmlDoc, string uriDoc, string role, bool detached, X509Certificate2 certificado, string entidad, string politca)
         {
@@ -533,6 +532,7 @@ namespace Xades
                 xmlSignedProperties2.AppendChild(elemSignedPropetriesEpes2);
                 DataObject obj = getObjectSignedProperties(xmlSignedProperties2);
                 sign(xmlDoc, uriDoc, xmlSignedProperties, certificado, keyInfo, obj, detached, entidad);
+                this.Correcto = true;
             }
             catch (Exception ex)
             {
@@ -565,7 +565,7 @@ namespace Xades
                 o.Id = "Signature_1_Object_1";
                 XmlElement xmlAplicacion = xmlDoc.CreateElement("Entidad");
                 xmlAplicacion.InnerText = entidad;
-                o.Data = xmlAplicacion.ChildNodes;
+                o.Data = xmlAplicacion.SelectNodes(".");
 
                 //Rellenamos objeto DataObject que contiene información de la firma
                 obj.Id = "Signature_1_Object_2";

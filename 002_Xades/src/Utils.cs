@@ -245,6 +245,10 @@ namespace Xades
                     }
                     catch (Exception exception2)
                     {
+                        if (exception2.Message.Equals(Consts.ErrorCertificateRevoked) || exception2.Message.Equals(Consts.WarningSignatureValidCertificateRevoked))
+                        {
+                            throw exception2;
+                        }
                         try
                         {
                             ComprobarCRL(certificado, xmlDoc);
@@ -281,6 +285,11 @@ namespace Xades
             catch (Exception exception)
             {
                 throw exception;
+            }
+
+            if (string.IsNullOrEmpty(aIAOCSP))
+            {
+                throw new Exception(Consts.ErrorOIDOCSP);
             }
 
             if (aIAOCSP != "")
@@ -332,9 +341,10 @@ namespace Xades
                     {
                         X509CrlParser x509CrlParser = new X509CrlParser();
                         X509Crl x509Crl = x509CrlParser.ReadCrl(numArray);
+                        x509Crl.Verify(Utils.ReadCertificate(Utils.BuscarCertificado(certificado)).GetPublicKey());
                         bool flag = x509Crl.IsRevoked(Utils.ReadCertificate(certificado));
                         DateTime dateTime = Utils.ObtenerfechaFirma(xmlDoc);
-                        DateTime now = DateTime.Now;
+                        DateTime now = DateTime.UtcNow;
                         if (flag)
                         {
                             if (dateTime == DateTime.MinValue)
@@ -375,11 +385,11 @@ namespace Xades
                 }
                 catch (Exception exception4)
                 {
-                    if (i == list.Count - 1 && (exception4.Message.Equals(Consts.ErrorCertificateRevokedDate) || exception4.Message.Equals(Consts.ErrorCertificateRevoked) || exception4.Message.Equals(Consts.ErrorNextUpdateCRL)))
+                    if (exception4.Message.Equals(Consts.ErrorCertificateRevokedDate) || exception4.Message.Equals(Consts.ErrorCertificateRevoked) || exception4.Message.Equals(Consts.ErrorNextUpdateCRL))
                     {
                         throw exception4;
                     }
-                    else
+                    else if (i == list.Count - 1)
                     {
                         throw new Exception(Consts.ErrorCheckOnLineCRL);
                     }
@@ -565,7 +575,7 @@ namespace Xades
             }
         }
 
-        private static bool VerificarFirmaOCSP(BasicOcspResp resp, X509Certificate issuer)
+        public static bool VerificarFirmaOCSP(BasicOcspResp resp, X509Certificate issuer)
         {
             try
             {
@@ -631,16 +641,20 @@ namespace Xades
                 }
                 else
                 {
-                    new DerSequence(Asn1Object.FromByteArray(aIAExtension.RawData));
+                    DerSequence asn1Object = new DerSequence(Asn1Object.FromByteArray(aIAExtension.RawData));
 
-                    string str = Encoding.ASCII.GetString(aIAExtension.RawData);
-                    string[] strArrays = str.Split(new char[] { '?' });
                     List<string> strs1 = new List<string>();
-                    for (int i = 0; i < (int)strArrays.Length; i++)
+                    foreach (DistributionPoint distributionPoint in CrlDistPoint.GetInstance(asn1Object[0]).GetDistributionPoints())
                     {
-                        if (strArrays[i].Length > 7)
+                        if (distributionPoint.DistributionPointName != null && distributionPoint.DistributionPointName.PointType == DistributionPointName.FullName)
                         {
-                            strs1.Add(strArrays[i].Substring(1));
+                            foreach (GeneralName generalName in GeneralNames.GetInstance(distributionPoint.DistributionPointName.Name).GetNames())
+                            {
+                                if (generalName.TagNo == GeneralName.UniformResourceIdentifier)
+                                {
+                                    strs1.Add(DerIA5String.GetInstance(generalName.Name).GetString());
+                                }
+                            }
                         }
                     }
 
@@ -965,6 +979,10 @@ namespace Xades
 
                                 byte[] numArray1 = memoryStream.ToArray();
                                 ocspResp = new OcspResp(numArray1);
+                                if (ocspResp.Status != OcspRespStatus.Successful)
+                                {
+                                    return false;
+                                }
                                 listaOCSP.Add(ocspResp);
                                 return true;
                             }

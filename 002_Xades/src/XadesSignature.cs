@@ -654,30 +654,30 @@ namespace Xades
 
 
         /// <summary>
-        /// Returns the CN part of the Issuer name, up to the first comma, for example "CN=Example
-        /// CA". If Issuer has no "CN", or nothing follows the CN part, IndexOf returns -1 and
-        /// Substring throws ArgumentOutOfRangeException.
+        /// Returns the CN part of the signer's Subject name, up to the next comma or the end, for
+        /// example "CN=Example Signer". If Subject has no "CN", IndexOf returns -1 and Substring
+        /// throws ArgumentOutOfRangeException.
         /// </summary>
         public string ObtenerDatosFirmante(XmlDocument xmlDocument)
         {
             X509Certificate2 cert = Utils.getCertificado(xmlDocument);
-            string sujeto = cert.Issuer.Substring(cert.Issuer.IndexOf("CN"));
+            string sujeto = cert.Subject.Substring(cert.Subject.IndexOf("CN"));
             int indice = sujeto.IndexOf(",");
-            return sujeto.Substring(0, indice);
+            return indice < 0 ? sujeto : sujeto.Substring(0, indice);
         }
 
         /// <summary>
-        /// Same extraction as above but applied to Subject, with the same exceptions when there is
-        /// no CN or no following comma.
+        /// Same extraction as above but applied to the Issuer name, with the same exception when
+        /// there is no CN.
         /// </summary>
         public string ObtenerDatosEmisor(XmlDocument xmlDocument)
         {
             X509Certificate2 cert = Utils.getCertificado(xmlDocument);
 
-            string sujeto = cert.Subject.Substring(cert.Subject.IndexOf("CN"));
+            string sujeto = cert.Issuer.Substring(cert.Issuer.IndexOf("CN"));
             int indice = sujeto.IndexOf(",");
 
-            return sujeto.Substring(0, indice);
+            return indice < 0 ? sujeto : sujeto.Substring(0, indice);
         }
 
         /// <summary>
@@ -823,6 +823,7 @@ namespace Xades
                 mem.Write(buffer, 0, read);
                 read = sm.Read(buffer, 0, buffer.Length);
             }
+            webResponse.Close();
 
             byte[] ocspResponse = mem.ToArray();
 

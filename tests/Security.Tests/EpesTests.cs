@@ -19,6 +19,7 @@ namespace Security.Tests
         {
             firma.OnlySignedValidation(doc);
             Assert.Equal(signer.Thumbprint, firma.ObtenerCertificadoDeFirma(doc).Thumbprint);
+            Assert.Equal("emisor", doc.GetElementsByTagName("SignerRole", "http://uri.etsi.org/01903/v1.3.2#")[0].InnerText);
             var policyDigest = doc.GetElementsByTagName("SigPolicyHash")[0].LastChild.InnerText;
             using (var sha1 = SHA1.Create())
             {
@@ -46,6 +47,15 @@ namespace Security.Tests
             var fromFile = StandIns.Facturae();
             firma.XadesEpes(fromFile, "emisor", server.Ca.SignerPfx, StandInCa.PfxPassword, "FactOffice");
             AssertSignedBy(fromFile, signer);
+        }
+
+        [Fact]
+        public void ARootWithItsOwnAttributesIsSignedAndValidates()
+        {
+            var doc = StandIns.Facturae();
+            doc.DocumentElement.SetAttribute("Id", "Factura");
+            firma.XadesEpes(doc, "emisor", server.Ca.Signer, "FactOffice");
+            firma.OnlySignedValidation(doc);
         }
 
         [Fact]

@@ -1,8 +1,16 @@
 using System;
+using System.Linq;
+using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Tsp;
+using Org.BouncyCastle.X509;
+using Org.BouncyCastle.X509.Store;
 using Stubs.Services;
+using X509Certificate = Org.BouncyCastle.X509.X509Certificate;
 using Xades;
 using Xunit;
 
@@ -53,6 +61,35 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ATimeStampIsCheckedInUtcAndMustComeFromATrustedAuthority()
+        {
+            XmlDocument doc = Signed("XADES-T", server.Ca.Signer);
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                firma.XadesValidation(doc, false);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+
+            AsymmetricCipherKeyPair keys = StandIns.NewKeys();
+            X509Certificate tsa = StandIns.Issue("CN=Untrusted TSA", new X509Name("CN=Untrusted TSA"), keys.Private, keys.Public,
+                gen => gen.AddExtension(X509Extensions.ExtendedKeyUsage, true, new ExtendedKeyUsage(KeyPurposeID.IdKPTimeStamping)));
+            var tokens = new TimeStampTokenGenerator(keys.Private, tsa, TspAlgorithms.Sha256, "0.4.0.2023.1.1");
+            tokens.SetCertificates(X509StoreFactory.Create("Certificate/Collection", new X509CollectionStoreParameters(new[] { tsa })));
+            var request = new TimeStampRequestGenerator();
+            request.SetCertReq(true);
+            TimeStampToken token = tokens.Generate(request.Generate(TspAlgorithms.Sha1, new byte[20]), BigInteger.One, DateTime.UtcNow.AddMinutes(-1));
+            doc.GetElementsByTagName("EncapsulatedTimeStamp")[0].InnerText = Convert.ToBase64String(token.GetEncoded());
+            Assert.Equal("TimeStampSTSNotValid", StandIns.Error(() => firma.XadesValidation(doc, false)));
+        }
+
+        [Fact]
         public void ADetachedSignatureOfAMissingDocumentEndsInErrorFileNotFound()
         {
             Assert.Equal("ErrorFileNotFound", StandIns.Error(() =>
@@ -67,7 +104,7 @@ namespace Security.Tests
             Assert.Equal("ErrorCheckSignature", StandIns.Error(() => firma.XadesValidation(changed, false)));
 
             XmlDocument revoked = Signed("XADES-EPES", server.Ca.RevokedSigner);
-            Assert.Equal("ErrorCertificateRevokedDate", StandIns.Error(() => firma.XadesValidation(revoked, false)));
+            Assert.Equal("ErrorCertificateRevoked", StandIns.Error(() => firma.XadesValidation(revoked, false)));
 
             XmlDocument noRevocationRefs = Signed("XADES-C", server.Ca.Signer);
             noRevocationRefs.GetElementsByTagName("CompleteRevocationRefs")[0].RemoveAll();
@@ -88,8 +125,8 @@ namespace Security.Tests
             X509Certificate2 signer = server.Ca.Signer;
             XmlDocument doc = Signed("XADES-T", signer);
             Assert.Equal(signer.Thumbprint, firma.ObtenerCertificadoDeFirma(doc).Thumbprint);
-            Assert.Equal("CN=Security Stand-in CA", firma.ObtenerDatosFirmante(doc));
-            Assert.Equal("CN=Security Stand-in Signer", firma.ObtenerDatosEmisor(doc));
+            Assert.Equal("CN=Security Stand-in Signer", firma.ObtenerDatosFirmante(doc));
+            Assert.Equal("CN=Security Stand-in CA", firma.ObtenerDatosEmisor(doc));
             TimeStampToken token = firma.obtenerTimeStampToken(doc);
             Assert.Equal(server.Ca.TsaCertificate.SerialNumber, token.SignerID.SerialNumber);
             Assert.Null(firma.obtenerTimeStampToken(Signed("XADES-EPES", signer)));
@@ -101,10 +138,43 @@ namespace Security.Tests
             XmlDocument good = Signed("XADES-EPES", server.Ca.Signer);
             XmlDocument revoked = Signed("XADES-EPES", server.Ca.RevokedSigner);
             Assert.Equal("CertificadoOK", firma.ObtenerEstadoCertificado(good));
-            Assert.Equal("ErrorCertificateRevokedDate", firma.ObtenerEstadoCertificado(revoked));
+            Assert.Equal("ErrorCertificateRevoked", firma.ObtenerEstadoCertificado(revoked));
             Assert.Equal(server.OcspUrl, firma.obtenerOCSP(good));
             Assert.Equal("Resp:OK - Certificate: GOOD", firma.obtenerEstadoOCSP(good, server.OcspUrl));
             Assert.Equal("Resp:OK - Certificate: Revoked", firma.obtenerEstadoOCSP(revoked, server.OcspUrl));
+        }
+
+        [Fact]
+        public void WithoutAnOcspAddressTheCrlDistributionPointsAreTriedInTurn()
+        {
+            AsymmetricCipherKeyPair keys = StandIns.NewKeys();
+            X509Certificate signer = StandIns.Issue(StandInCa.Organization + ", CN=Security Stand-in CRL Signer", server.Ca.Certificate.SubjectDN, server.Ca.Key, keys.Public,
+                gen => gen.AddExtension(X509Extensions.CrlDistributionPoints, false, new CrlDistPoint(
+                    new[] { server.BaseUrl + "/sin-crl", server.CrlUrl, server.BaseUrl + "/sin-crl" }.Select(url => new DistributionPoint(
+                        new DistributionPointName(new GeneralNames(new GeneralName(GeneralName.UniformResourceIdentifier, url))), null, null)).ToArray())));
+            XmlDocument doc = Signed("XADES-XL", StandIns.WithKey(signer, keys.Private));
+            firma.XadesValidation(doc, false);
+
+            server.Ca.Revoked.Add(signer.SerialNumber, DateTime.UtcNow.AddDays(-1));
+            Assert.Equal("ErrorCertificateRevokedDate", firma.ObtenerEstadoCertificado(doc));
+        }
+
+        [Fact]
+        public void ObtenerEstadoOCSPReleasesItsConnection()
+        {
+            XmlDocument good = Signed("XADES-EPES", server.Ca.Signer);
+            string direct = server.OcspUrl.Replace("localhost", "127.0.0.1");
+            WebRequest.DefaultWebProxy = null;
+            ServicePointManager.FindServicePoint(new Uri(direct), null).ConnectionLimit = 1;
+            try
+            {
+                Assert.Equal("Resp:OK - Certificate: GOOD", firma.obtenerEstadoOCSP(good, direct));
+                Assert.Equal("Resp:OK - Certificate: GOOD", firma.obtenerEstadoOCSP(good, direct));
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = StandIns.Proxy;
+            }
         }
 
         [Fact]

@@ -3,8 +3,18 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Xml;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Pkcs;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
 using Stubs.Services;
+using X509Certificate = Org.BouncyCastle.X509.X509Certificate;
 using Xunit;
 
 // The tests share one stand-in server and change the process-wide proxy and console: one at a time.
@@ -95,6 +105,37 @@ namespace Security.Tests
             {
                 Console.SetIn(oldIn);
                 Console.SetOut(oldOut);
+            }
+        }
+
+        public static AsymmetricCipherKeyPair NewKeys()
+        {
+            var generator = new RsaKeyPairGenerator();
+            generator.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
+            return generator.GenerateKeyPair();
+        }
+
+        public static X509Certificate Issue(string subject, X509Name issuer, AsymmetricKeyParameter issuerKey, AsymmetricKeyParameter publicKey, Action<X509V3CertificateGenerator> extensions)
+        {
+            var gen = new X509V3CertificateGenerator();
+            gen.SetSerialNumber(BigInteger.ValueOf(DateTime.UtcNow.Ticks));
+            gen.SetIssuerDN(issuer);
+            gen.SetSubjectDN(new X509Name(subject));
+            gen.SetNotBefore(DateTime.UtcNow.AddDays(-2));
+            gen.SetNotAfter(DateTime.UtcNow.AddYears(1));
+            gen.SetPublicKey(publicKey);
+            extensions(gen);
+            return gen.Generate(new Asn1SignatureFactory("SHA256WITHRSA", issuerKey));
+        }
+
+        public static X509Certificate2 WithKey(X509Certificate certificate, AsymmetricKeyParameter key)
+        {
+            var store = new Pkcs12StoreBuilder().Build();
+            store.SetKeyEntry("firmante", new AsymmetricKeyEntry(key), new[] { new X509CertificateEntry(certificate) });
+            using (var pfx = new MemoryStream())
+            {
+                store.Save(pfx, StandInCa.PfxPassword.ToCharArray(), new SecureRandom());
+                return new X509Certificate2(pfx.ToArray(), StandInCa.PfxPassword);
             }
         }
 
