@@ -160,6 +160,17 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void AnOcspAnswerWithoutCertificatesIsReferencedAndChecked()
+        {
+            AsymmetricCipherKeyPair keys = StandIns.NewKeys();
+            X509Certificate signer = StandIns.Issue(StandInCa.Organization + ", CN=Security Stand-in Bare OCSP Signer", server.Ca.Certificate.SubjectDN, server.Ca.Key, keys.Public,
+                gen => gen.AddExtension(X509Extensions.AuthorityInfoAccess, false, new AuthorityInformationAccess(
+                    new AccessDescription(AccessDescription.IdADOcsp, new GeneralName(GeneralName.UniformResourceIdentifier, server.OcspUrl + "?bare")))));
+            XmlDocument doc = Signed("XADES-XL", StandIns.WithKey(signer, keys.Private));
+            firma.XadesValidation(doc, false);
+        }
+
+        [Fact]
         public void ObtenerEstadoOCSPReleasesItsConnection()
         {
             XmlDocument good = Signed("XADES-EPES", server.Ca.Signer);
