@@ -159,13 +159,21 @@ namespace Security.Tests
             Assert.Equal("ErrorCertificateRevokedDate", firma.ObtenerEstadoCertificado(doc));
         }
 
-        [Fact]
-        public void AnOcspAnswerWithoutCertificatesIsReferencedAndChecked()
+        // An answer without the responder's certificate, and one that says "try later" (the CRL
+        // then stands in for it).
+        [Theory]
+        [InlineData("?bare")]
+        [InlineData("?busy")]
+        public void AnUnusualOcspAnswerStillGivesAValidXlSignature(string answer)
         {
             AsymmetricCipherKeyPair keys = StandIns.NewKeys();
-            X509Certificate signer = StandIns.Issue(StandInCa.Organization + ", CN=Security Stand-in Bare OCSP Signer", server.Ca.Certificate.SubjectDN, server.Ca.Key, keys.Public,
-                gen => gen.AddExtension(X509Extensions.AuthorityInfoAccess, false, new AuthorityInformationAccess(
-                    new AccessDescription(AccessDescription.IdADOcsp, new GeneralName(GeneralName.UniformResourceIdentifier, server.OcspUrl + "?bare")))));
+            X509Certificate signer = StandIns.Issue(StandInCa.Organization + ", CN=Security Stand-in OCSP" + answer + " Signer", server.Ca.Certificate.SubjectDN, server.Ca.Key, keys.Public, gen =>
+            {
+                gen.AddExtension(X509Extensions.AuthorityInfoAccess, false, new AuthorityInformationAccess(
+                    new AccessDescription(AccessDescription.IdADOcsp, new GeneralName(GeneralName.UniformResourceIdentifier, server.OcspUrl + answer))));
+                gen.AddExtension(X509Extensions.CrlDistributionPoints, false, new CrlDistPoint(new[] { new DistributionPoint(
+                    new DistributionPointName(new GeneralNames(new GeneralName(GeneralName.UniformResourceIdentifier, server.CrlUrl))), null, null) }));
+            });
             XmlDocument doc = Signed("XADES-XL", StandIns.WithKey(signer, keys.Private));
             firma.XadesValidation(doc, false);
         }
