@@ -99,7 +99,7 @@ namespace Xades
                 try
                 {
                     //Obtenemos la lista de CRL del certificado
-                   listCRL = getAIACRL(certificado);
+                   listCRL = Utils.getAIACRL(certificado);
                 }
                 catch (Exception)
                 {
@@ -365,49 +365,6 @@ namespace Xades
             completeRevocationRefs.AppendChild(crlRefs);
 
         }
-
-        //Se obtiene la lista CRL del certificado
-        private List<String> getAIACRL(X509Certificate2 cert) {
-
-            try
-            {
-                X509Extension crlExtension = null;
-                //Se recorren las extensiones del certificado buscando el OID correspondiente a la CRL
-                foreach (X509Extension extension in cert.Extensions)
-                {
-                    if (extension.Oid.Value == "2.5.29.31")
-                    {
-                        crlExtension = extension;
-                    }
-                }
-
-                if (crlExtension == null) {
-                    throw new Exception();
-                }
-
-                // Decodificamos la extension crlExtension
-                var decode = new DerSequence((Asn1Encodable)Asn1Object.FromByteArray(crlExtension.RawData));
-
-                List<String> ListCRL = new List<string>();
-
-                // Tomamos las URI de cada punto de distribución
-                foreach (DistributionPoint punto in CrlDistPoint.GetInstance(decode[0]).GetDistributionPoints()) {
-                    if (punto.DistributionPointName != null && punto.DistributionPointName.PointType == DistributionPointName.FullName)
-                    {
-                        foreach (GeneralName nombre in GeneralNames.GetInstance(punto.DistributionPointName.Name).GetNames()) {
-                            if (nombre.TagNo == GeneralName.UniformResourceIdentifier)
-                            {
-                                ListCRL.Add(DerIA5String.GetInstance(nombre.Name).GetString());
-                            }
-                        }
-                    }
-                }
-                return ListCRL;
-           }catch (Exception e) {
-               throw new System.Exception(Consts.ErrorOIDCRL);
-            }
-        }
-
 
         //Se obtiene la lista OCSP del certificado
         private String getAIAOCSP(X509Certificate2 cert)

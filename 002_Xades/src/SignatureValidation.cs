@@ -168,6 +168,7 @@ namespace Xades
         private void ValidarTimeStamp(XmlDocument xmlDoc)
         {
             DateTime genTime = DateTime.Now;
+            TimeStampToken timeStampToken;
             XmlElement xmlTimeStamp = (XmlElement)xmlDoc.DocumentElement.GetElementsByTagName(Consts.SignatureTimeStamp).Item(0);
             if (xmlTimeStamp == null)
             {
@@ -177,7 +178,7 @@ namespace Xades
             {
                 try
                 {
-                    TimeStampToken timeStampToken = new TimeStampToken(new CmsSignedData(Convert.FromBase64String(xmlTimeStamp.InnerText)));
+                    timeStampToken = new TimeStampToken(new CmsSignedData(Convert.FromBase64String(xmlTimeStamp.InnerText)));
                     genTime = timeStampToken.TimeStampInfo.GenTime;
                 }
                 catch (Exception)
@@ -185,7 +186,7 @@ namespace Xades
                     throw new Exception(Consts.MalformedTimeStampSTS);
                 }
 
-                if (genTime >= DateTime.UtcNow || !ValidarFirmaTimeStamp(xmlTimeStamp.InnerText))
+                if (genTime >= DateTime.UtcNow || !ValidarFirmaTimeStamp(timeStampToken))
                 {
                     throw new Exception(Consts.TimeStampSTSNotValid);
                 }
@@ -199,12 +200,11 @@ namespace Xades
         /// <summary>
         /// Metodo para comprobar que el sello lo firma una autoridad de sellado de confianza
         /// </summary>
-        /// <param name="sello"></param>
-        private bool ValidarFirmaTimeStamp(string sello)
+        /// <param name="timeStampToken"></param>
+        private bool ValidarFirmaTimeStamp(TimeStampToken timeStampToken)
         {
             try
             {
-                TimeStampToken timeStampToken = new TimeStampToken(new CmsSignedData(Convert.FromBase64String(sello)));
                 Org.BouncyCastle.X509.X509Certificate certTSA = timeStampToken.GetCertificates("Collection").GetMatches(timeStampToken.SignerID).Cast<Org.BouncyCastle.X509.X509Certificate>().First();
                 timeStampToken.Validate(certTSA);
                 certTSA.Verify(Utils.ReadCertificate(Utils.BuscarCertificado(new X509Certificate2(certTSA.GetEncoded()))).GetPublicKey());
@@ -364,6 +364,7 @@ namespace Xades
         private void ValidarSigAndRefsTimeStamp(XmlDocument xmlDoc)
         {
             DateTime genTime = DateTime.Now;
+            TimeStampToken timeStampToken;
             XmlElement xmlTimeStamp = (XmlElement)xmlDoc.DocumentElement.GetElementsByTagName(Consts.SigAndRefsTimeStamp).Item(0);
             if (xmlTimeStamp == null)
             {
@@ -373,7 +374,7 @@ namespace Xades
             {
                 try
                 {
-                    TimeStampToken timeStampToken = new TimeStampToken(new CmsSignedData(Convert.FromBase64String(xmlTimeStamp.InnerText)));
+                    timeStampToken = new TimeStampToken(new CmsSignedData(Convert.FromBase64String(xmlTimeStamp.InnerText)));
                     genTime = timeStampToken.TimeStampInfo.GenTime;
                 }
                 catch (Exception)
@@ -381,7 +382,7 @@ namespace Xades
                     throw new Exception(Consts.MalformedTimeStampSARTS);
                 }
 
-                if (genTime >= DateTime.UtcNow || !ValidarFirmaTimeStamp(xmlTimeStamp.InnerText))
+                if (genTime >= DateTime.UtcNow || !ValidarFirmaTimeStamp(timeStampToken))
                 {
                     throw new Exception(Consts.TimeStampSARTSNotValid);
                 }
