@@ -98,7 +98,7 @@ namespace Stubs.Services
             get { return new X509Certificate2(RevokedPfx, PfxPassword); }
         }
 
-        private AsymmetricCipherKeyPair NewKeyPair()
+        public AsymmetricCipherKeyPair NewKeyPair()
         {
             var generator = new RsaKeyPairGenerator();
             generator.Init(new KeyGenerationParameters(random, 2048));

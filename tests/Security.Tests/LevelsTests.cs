@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;
@@ -77,7 +76,7 @@ namespace Security.Tests
                 TimeZoneInfo.ClearCachedData();
             }
 
-            AsymmetricCipherKeyPair keys = StandIns.NewKeys();
+            AsymmetricCipherKeyPair keys = server.Ca.NewKeyPair();
             X509Certificate tsa = StandIns.Issue("CN=Untrusted TSA", new X509Name("CN=Untrusted TSA"), keys.Private, keys.Public,
                 gen => gen.AddExtension(X509Extensions.ExtendedKeyUsage, true, new ExtendedKeyUsage(KeyPurposeID.IdKPTimeStamping)));
             var tokens = new TimeStampTokenGenerator(keys.Private, tsa, TspAlgorithms.Sha256, "0.4.0.2023.1.1");
@@ -147,11 +146,9 @@ namespace Security.Tests
         [Fact]
         public void WithoutAnOcspAddressTheCrlDistributionPointsAreTriedInTurn()
         {
-            AsymmetricCipherKeyPair keys = StandIns.NewKeys();
+            AsymmetricCipherKeyPair keys = server.Ca.NewKeyPair();
             X509Certificate signer = StandIns.Issue(StandInCa.Organization + ", CN=Security Stand-in CRL Signer", server.Ca.Certificate.SubjectDN, server.Ca.Key, keys.Public,
-                gen => gen.AddExtension(X509Extensions.CrlDistributionPoints, false, new CrlDistPoint(
-                    new[] { server.BaseUrl + "/sin-crl", server.CrlUrl, server.BaseUrl + "/sin-crl" }.Select(url => new DistributionPoint(
-                        new DistributionPointName(new GeneralNames(new GeneralName(GeneralName.UniformResourceIdentifier, url))), null, null)).ToArray())));
+                gen => gen.AddExtension(X509Extensions.CrlDistributionPoints, false, StandIns.CrlDistributionPoints(server.BaseUrl + "/sin-crl", server.CrlUrl, server.BaseUrl + "/sin-crl")));
             XmlDocument doc = Signed("XADES-XL", StandIns.WithKey(signer, keys.Private));
             firma.XadesValidation(doc, false);
 
@@ -166,13 +163,12 @@ namespace Security.Tests
         [InlineData("?busy")]
         public void AnUnusualOcspAnswerStillGivesAValidXlSignature(string answer)
         {
-            AsymmetricCipherKeyPair keys = StandIns.NewKeys();
+            AsymmetricCipherKeyPair keys = server.Ca.NewKeyPair();
             X509Certificate signer = StandIns.Issue(StandInCa.Organization + ", CN=Security Stand-in OCSP" + answer + " Signer", server.Ca.Certificate.SubjectDN, server.Ca.Key, keys.Public, gen =>
             {
                 gen.AddExtension(X509Extensions.AuthorityInfoAccess, false, new AuthorityInformationAccess(
                     new AccessDescription(AccessDescription.IdADOcsp, new GeneralName(GeneralName.UniformResourceIdentifier, server.OcspUrl + answer))));
-                gen.AddExtension(X509Extensions.CrlDistributionPoints, false, new CrlDistPoint(new[] { new DistributionPoint(
-                    new DistributionPointName(new GeneralNames(new GeneralName(GeneralName.UniformResourceIdentifier, server.CrlUrl))), null, null) }));
+                gen.AddExtension(X509Extensions.CrlDistributionPoints, false, StandIns.CrlDistributionPoints(server.CrlUrl));
             });
             XmlDocument doc = Signed("XADES-XL", StandIns.WithKey(signer, keys.Private));
             firma.XadesValidation(doc, false);

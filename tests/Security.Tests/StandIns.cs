@@ -7,7 +7,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Xml;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
-using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Operators;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Pkcs;
@@ -108,13 +107,6 @@ namespace Security.Tests
             }
         }
 
-        public static AsymmetricCipherKeyPair NewKeys()
-        {
-            var generator = new RsaKeyPairGenerator();
-            generator.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
-            return generator.GenerateKeyPair();
-        }
-
         public static X509Certificate Issue(string subject, X509Name issuer, AsymmetricKeyParameter issuerKey, AsymmetricKeyParameter publicKey, Action<X509V3CertificateGenerator> extensions)
         {
             var gen = new X509V3CertificateGenerator();
@@ -126,6 +118,12 @@ namespace Security.Tests
             gen.SetPublicKey(publicKey);
             extensions(gen);
             return gen.Generate(new Asn1SignatureFactory("SHA256WITHRSA", issuerKey));
+        }
+
+        public static CrlDistPoint CrlDistributionPoints(params string[] urls)
+        {
+            return new CrlDistPoint(urls.Select(url => new DistributionPoint(
+                new DistributionPointName(new GeneralNames(new GeneralName(GeneralName.UniformResourceIdentifier, url))), null, null)).ToArray());
         }
 
         public static X509Certificate2 WithKey(X509Certificate certificate, AsymmetricKeyParameter key)
