@@ -42,74 +42,71 @@ namespace Xades
             }
 
             byte[] buffer = new byte[initialLength];
-            byte[] read = new byte[51200];
+            byte[] chunk = new byte[51200];
 
-            int num = 0;
-            int num2 = 0;
-            num2 = stream.Read(read, 0, 51200);
-            byte[] numArray;
-            while (num2 > 0)
+            int read = 0;
+            int len = stream.Read(chunk, 0, 51200);
+            while (len > 0)
             {
-                if (num + num2 >= buffer.Length)
+                if (read + len >= buffer.Length)
                 {
-                    numArray = new byte[buffer.Length * 2];
-                    Array.Copy(buffer, numArray, buffer.Length);
-                    buffer = numArray;
-                    Array.Copy(read, 0, buffer, num, num2);
-                    num = num + num2;
+                    byte[] larger = new byte[buffer.Length * 2];
+                    Array.Copy(buffer, larger, buffer.Length);
+                    buffer = larger;
+                    Array.Copy(chunk, 0, buffer, read, len);
+                    read += len;
                 }
                 else
                 {
-                    Array.Copy(read, 0, buffer, num, num2);
-                    num = num + num2;
+                    Array.Copy(chunk, 0, buffer, read, len);
+                    read += len;
                 }
 
-                num2 = stream.Read(read, 0, 51200);
+                len = stream.Read(chunk, 0, 51200);
             }
 
-            byte[] numArray1 = new byte[num];
-            Array.Copy(buffer, numArray1, (long)num);
-            return numArray1;
+            byte[] result = new byte[read];
+            Array.Copy(buffer, result, read);
+            return result;
         }
 
         public static string obtenerIssuerName(string name)
         {
-            string str = name;
-            string[] strArrays = str.Split(new char[] { '=' });
-            List<string> strs = new List<string>();
-            string end = "";
-            for (int i = 0; i < (int)strArrays.Length - 1; i++)
+            string[] partes = name.Split('=');
+            List<string> atributos = new List<string>();
+            string atributo = "";
+            for (int i = 0; i < partes.Length - 1; i++)
             {
                 if (i == 0)
                 {
-                    end = string.Concat(strArrays[i], "=", strArrays[i + 1].Substring(0, strArrays[i + 1].IndexOf(',')));
+                    atributo = partes[i] + "=" + partes[i + 1].Substring(0, partes[i + 1].IndexOf(','));
                 }
-                else if (i != (int)strArrays.Length - 2)
+                else if (i != partes.Length - 2)
                 {
-                    end = string.Concat(strArrays[i].Substring(strArrays[i].LastIndexOf(',') + 1), "=", strArrays[i + 1].Substring(0, strArrays[i + 1].LastIndexOf(',')));
+                    atributo = partes[i].Substring(partes[i].LastIndexOf(',') + 1) + "=" + partes[i + 1].Substring(0, partes[i + 1].LastIndexOf(','));
                 }
                 else
                 {
-                    end = string.Concat(strArrays[i].Substring(strArrays[i].LastIndexOf(',') + 1), "=", strArrays[i + 1]);
+                    atributo = partes[i].Substring(partes[i].LastIndexOf(',') + 1) + "=" + partes[i + 1];
                 }
 
-                strs.Add(end);
+                atributos.Add(atributo);
             }
 
-            int num = strs.Count - 1;
-            string item = "";
-            for (; num > 0; num--)
+            int j = atributos.Count - 1;
+            string nombre = "";
+            for (; j > 0; j--)
             {
-                item = string.Concat(item, strs.ElementAt(num), ",");
+                nombre = nombre + atributos.ElementAt(j) + ",";
             }
 
-            item = string.Concat(item, strs.ElementAt(0));
-            return item;
+            nombre = nombre + atributos.ElementAt(0);
+            return nombre;
         }
 
         public static X509Certificate2 BuscarCertificado(System.Security.Cryptography.X509Certificates.X509Certificate certificado)
         {
-            bool flag = false;
+            bool encontrado = false;
 
             try
             {
@@ -118,27 +115,27 @@ namespace Xades
                 X509Certificate2Collection certificates = x509Store.Certificates;
                 X509Certificate2Enumerator enumerator = certificates.GetEnumerator();
                 X509Certificate2 cerAutoridad = null;
-                while (enumerator.MoveNext() && !flag)
+                while (enumerator.MoveNext() && !encontrado)
                 {
                     if (enumerator.Current.Subject.Equals(certificado.Issuer))
                     {
                         cerAutoridad = enumerator.Current;
-                        flag = true;
+                        encontrado = true;
                     }
                 }
 
-                if (!flag)
+                if (!encontrado)
                 {
                     x509Store = new X509Store(StoreName.Root);
                     x509Store.Open(OpenFlags.ReadOnly);
                     certificates = x509Store.Certificates;
                     enumerator = certificates.GetEnumerator();
-                    while (enumerator.MoveNext() && !flag)
+                    while (enumerator.MoveNext() && !encontrado)
                     {
                         if (enumerator.Current.Subject.Equals(certificado.Issuer))
                         {
                             cerAutoridad = enumerator.Current;
-                            flag = true;
+                            encontrado = true;
                         }
                     }
                 }
@@ -146,7 +143,7 @@ namespace Xades
                 x509Store.Close();
                 return cerAutoridad;
             }
-            catch (Exception exception)
+            catch (Exception)
             {
                 throw new Exception(Consts.ErrorCheckCertificate);
             }
@@ -154,15 +151,14 @@ namespace Xades
 
         public static byte[] getSHA1(byte[] signedValue)
         {
-            SHA1 sHA1 = SHA1.Create();
-            sHA1.ComputeHash(signedValue);
-            return sHA1.Hash;
+            SHA1 sha1 = SHA1.Create();
+            sha1.ComputeHash(signedValue);
+            return sha1.Hash;
         }
 
         public static TimeStampResponse getTSResponse(byte[] hash, string user, string password, string serverTimestamp)
         {
-            byte[] numArray;
-            TimeStampResponse instance = null;
+            TimeStampResponse timeStampResponse = null;
 
             try
             {
@@ -170,65 +166,63 @@ namespace Xades
                 HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(uri);
                 httpWebRequest.ContentType = Consts.APLICACIONTIMESTAMPQUERY;
                 httpWebRequest.Method = Consts.POST;
-                CredentialCache credentialCaches = new CredentialCache();
-                credentialCaches.Add(uri, "Basic", new NetworkCredential(user, password));
-                httpWebRequest.Credentials = credentialCaches;
+                CredentialCache credentialCache = new CredentialCache();
+                credentialCache.Add(uri, Consts.Basic, new NetworkCredential(user, password));
+                httpWebRequest.Credentials = credentialCache;
                 Stream requestStream = httpWebRequest.GetRequestStream();
                 TimeStampRequestGenerator certReq = new TimeStampRequestGenerator();
                 certReq.SetCertReq(true);
                 certReq.SetReqPolicy("0.4.0.2023.1.1");
-                BigInteger bigInteger = BigInteger.ValueOf((long)DateTime.Now.Millisecond);
-                TimeStampRequest timeStampRequest = certReq.Generate(X509ObjectIdentifiers.IdSha1.Id, hash, bigInteger);
+                BigInteger nonce = BigInteger.ValueOf(DateTime.Now.Millisecond);
+                TimeStampRequest timeStampRequest = certReq.Generate(X509ObjectIdentifiers.IdSha1.Id, hash, nonce);
                 byte[] encoded = timeStampRequest.GetEncoded();
-                requestStream.Write(encoded, 0, (int)encoded.Length);
+                requestStream.Write(encoded, 0, encoded.Length);
                 requestStream.Close();
                 WebResponse response = httpWebRequest.GetResponse();
                 Stream responseStream = response.GetResponseStream();
                 MemoryStream memoryStream = new MemoryStream();
-                byte[] numArray1 = new byte[1024];
-                for (int i = responseStream.Read(numArray1, 0, (int)numArray1.Length); i > 0; i = responseStream.Read(numArray1, 0, (int)numArray1.Length))
+                byte[] buffer = new byte[1024];
+                for (int i = responseStream.Read(buffer, 0, buffer.Length); i > 0; i = responseStream.Read(buffer, 0, buffer.Length))
                 {
-                    memoryStream.Write(numArray1, 0, i);
+                    memoryStream.Write(buffer, 0, i);
                 }
 
-                numArray = memoryStream.ToArray();
-
-                instance = new TimeStampResponse(numArray);
-                instance.Validate(timeStampRequest);
+                timeStampResponse = new TimeStampResponse(memoryStream.ToArray());
+                timeStampResponse.Validate(timeStampRequest);
             }
-            catch (Exception exception)
+            catch (Exception)
             {
                 throw new Exception(Consts.ErrorCheckOnLineTimeStamp);
             }
 
-            return instance;
+            return timeStampResponse;
         }
 
         public static void ValidarCertificado(X509Certificate2 certificado, XmlDocument xmlDoc)
         {
-            X509Certificate x509Certificate = ReadCertificate(certificado);
-            X509Certificate2 x509Certificate2 = null;
+            X509Certificate cert = ReadCertificate(certificado);
+            X509Certificate2 emisor = null;
             try
             {
-                x509Certificate2 = BuscarCertificado(certificado);
+                emisor = BuscarCertificado(certificado);
             }
-            catch (Exception exception)
+            catch (Exception ex)
             {
-                throw exception;
+                throw ex;
             }
 
-            if (x509Certificate2 == null)
+            if (emisor == null)
             {
                 throw new Exception(Consts.ErrorCertificateNotStored);
             }
             else
             {
-                X509Certificate x509Certificate1 = ReadCertificate(x509Certificate2);
+                X509Certificate issuerCert = ReadCertificate(emisor);
                 try
                 {
-                    x509Certificate.Verify(x509Certificate1.GetPublicKey());
+                    cert.Verify(issuerCert.GetPublicKey());
                 }
-                catch (Exception exception1)
+                catch (Exception)
                 {
                     throw new Exception(Consts.ErrorCertificateVerify);
                 }
@@ -241,21 +235,21 @@ namespace Xades
                 {
                     try
                     {
-                        ComprobarOSCP(certificado, x509Certificate2, xmlDoc);
+                        ComprobarOCSP(certificado, emisor, xmlDoc);
                     }
-                    catch (Exception exception2)
+                    catch (Exception ex)
                     {
-                        if (exception2.Message.Equals(Consts.ErrorCertificateRevoked) || exception2.Message.Equals(Consts.WarningSignatureValidCertificateRevoked))
+                        if (ex.Message.Equals(Consts.ErrorCertificateRevoked) || ex.Message.Equals(Consts.WarningSignatureValidCertificateRevoked))
                         {
-                            throw exception2;
+                            throw ex;
                         }
                         try
                         {
                             ComprobarCRL(certificado, xmlDoc);
                         }
-                        catch (Exception exception3)
+                        catch (Exception exCRL)
                         {
-                            throw exception3;
+                            throw exCRL;
                         }
                     }
                 }
@@ -264,10 +258,10 @@ namespace Xades
 
         public static bool comprobarFecha(System.Security.Cryptography.X509Certificates.X509Certificate certificado)
         {
-            DateTime dateTime = Convert.ToDateTime(certificado.GetEffectiveDateString());
-            DateTime dateTime1 = Convert.ToDateTime(certificado.GetExpirationDateString());
+            DateTime desde = Convert.ToDateTime(certificado.GetEffectiveDateString());
+            DateTime hasta = Convert.ToDateTime(certificado.GetExpirationDateString());
             DateTime now = DateTime.Now;
-            if (now <= dateTime || now >= dateTime1)
+            if (now <= desde || now >= hasta)
             {
                 return false;
             }
@@ -275,26 +269,26 @@ namespace Xades
             return true;
         }
 
-        public static void ComprobarOSCP(X509Certificate2 certificado, X509Certificate2 certificadoAlmacen, XmlDocument xmlDoc)
+        public static void ComprobarOCSP(X509Certificate2 certificado, X509Certificate2 certificadoAlmacen, XmlDocument xmlDoc)
         {
-            string aIAOCSP;
+            string urlOCSP;
             try
             {
-                aIAOCSP = Utils.getAIAOCSP(certificado);
+                urlOCSP = Utils.getAIAOCSP(certificado);
             }
-            catch (Exception exception)
+            catch (Exception ex)
             {
-                throw exception;
+                throw ex;
             }
 
-            if (string.IsNullOrEmpty(aIAOCSP))
+            if (string.IsNullOrEmpty(urlOCSP))
             {
                 throw new Exception(Consts.ErrorOIDOCSP);
             }
 
-            if (aIAOCSP != "")
+            if (urlOCSP != "")
             {
-                if (aIAOCSP != null)
+                if (urlOCSP != null)
                 {
                     if (certificado == null)
                     {
@@ -305,11 +299,11 @@ namespace Xades
                     {
                         try
                         {
-                            Utils.getOCSPStatus(certificadoAlmacen, certificado, aIAOCSP, xmlDoc);
+                            Utils.getOCSPStatus(certificadoAlmacen, certificado, urlOCSP, xmlDoc);
                         }
-                        catch (Exception exception1)
+                        catch (Exception ex)
                         {
-                            throw exception1;
+                            throw ex;
                         }
                     }
                 }
@@ -318,44 +312,44 @@ namespace Xades
 
         public static void ComprobarCRL(X509Certificate2 certificado, XmlDocument xmlDoc)
         {
-            List<string> list = null;
-            byte[] numArray = null;
+            List<string> urlsCRL = null;
+            byte[] bytesCRL = null;
             try
             {
-                list = getAIACRL(certificado);
+                urlsCRL = getAIACRL(certificado);
             }
-            catch (Exception exception)
+            catch (Exception ex)
             {
-                throw exception;
+                throw ex;
             }
 
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < urlsCRL.Count; i++)
             {
                 try
                 {
-                    WebRequest webRequest = WebRequest.Create(list.ElementAt<string>(i));
+                    WebRequest webRequest = WebRequest.Create(urlsCRL.ElementAt(i));
                     webRequest.Timeout = 25000;
                     WebResponse response = webRequest.GetResponse();
-                    numArray = Utils.ReadFully(response.GetResponseStream(), 0);
+                    bytesCRL = Utils.ReadFully(response.GetResponseStream(), 0);
                     try
                     {
                         X509CrlParser x509CrlParser = new X509CrlParser();
-                        X509Crl x509Crl = x509CrlParser.ReadCrl(numArray);
-                        x509Crl.Verify(Utils.ReadCertificate(Utils.BuscarCertificado(certificado)).GetPublicKey());
-                        bool flag = x509Crl.IsRevoked(Utils.ReadCertificate(certificado));
-                        DateTime dateTime = Utils.ObtenerfechaFirma(xmlDoc);
+                        X509Crl crl = x509CrlParser.ReadCrl(bytesCRL);
+                        crl.Verify(Utils.ReadCertificate(Utils.BuscarCertificado(certificado)).GetPublicKey());
+                        bool revocado = crl.IsRevoked(Utils.ReadCertificate(certificado));
+                        DateTime fechaFirma = Utils.ObtenerfechaFirma(xmlDoc);
                         DateTime now = DateTime.UtcNow;
-                        if (flag)
+                        if (revocado)
                         {
-                            if (dateTime == DateTime.MinValue)
+                            if (fechaFirma == DateTime.MinValue)
                             {
                                 throw new Exception(Consts.ErrorCertificateRevoked);
                             }
                             else
                             {
-                                X509CrlEntry revokedCertificate = x509Crl.GetRevokedCertificate(Utils.ReadCertificate(certificado).SerialNumber);
+                                X509CrlEntry revokedCertificate = crl.GetRevokedCertificate(Utils.ReadCertificate(certificado).SerialNumber);
                                 DateTime revocationDate = revokedCertificate.RevocationDate;
-                                if (revocationDate < dateTime)
+                                if (revocationDate < fechaFirma)
                                 {
                                     throw new Exception(Consts.ErrorCertificateRevokedDate);
                                 }
@@ -363,13 +357,13 @@ namespace Xades
                                 {
                                     throw new Exception(Consts.ErrorCertificateRevokedDate);
                                 }
-                                else if (now > revocationDate && revocationDate > dateTime)
+                                else if (now > revocationDate && revocationDate > fechaFirma)
                                 {
                                     throw new Exception(Consts.ErrorCertificateRevoked);
                                 }
                             }
                         }
-                        else if (x509Crl.NextUpdate.Value >= now)
+                        else if (crl.NextUpdate.Value >= now)
                         {
                             break;
                         }
@@ -378,18 +372,18 @@ namespace Xades
                             throw new Exception(Consts.ErrorNextUpdateCRL);
                         }
                     }
-                    catch (Exception exception3)
+                    catch (Exception ex)
                     {
-                        throw exception3;
+                        throw ex;
                     }
                 }
-                catch (Exception exception4)
+                catch (Exception ex)
                 {
-                    if (exception4.Message.Equals(Consts.ErrorCertificateRevokedDate) || exception4.Message.Equals(Consts.ErrorCertificateRevoked) || exception4.Message.Equals(Consts.ErrorNextUpdateCRL))
+                    if (ex.Message.Equals(Consts.ErrorCertificateRevokedDate) || ex.Message.Equals(Consts.ErrorCertificateRevoked) || ex.Message.Equals(Consts.ErrorNextUpdateCRL))
                     {
-                        throw exception4;
+                        throw ex;
                     }
-                    else if (i == list.Count - 1)
+                    else if (i == urlsCRL.Count - 1)
                     {
                         throw new Exception(Consts.ErrorCheckOnLineCRL);
                     }
@@ -401,26 +395,26 @@ namespace Xades
         {
             try
             {
-                X509Extension aIAExtension = null;
-                X509ExtensionEnumerator enumerator1 = cert.Extensions.GetEnumerator();
-                while (enumerator1.MoveNext())
+                X509Extension aiaExtension = null;
+                X509ExtensionEnumerator extensions = cert.Extensions.GetEnumerator();
+                while (extensions.MoveNext())
                 {
-                    X509Extension current = enumerator1.Current;
-                    if (current.Oid.Value == "1.3.6.1.5.5.7.1.1")
+                    X509Extension current = extensions.Current;
+                    if (current.Oid.Value == X509Extensions.AuthorityInfoAccess.Id)
                     {
-                        aIAExtension = current;
+                        aiaExtension = current;
                     }
                 }
 
-                if (aIAExtension == null)
+                if (aiaExtension == null)
                 {
                     return null;
                 }
 
-                DerSequence asn1Object = new DerSequence(Asn1Object.FromByteArray(aIAExtension.RawData));
+                DerSequence asn1Object = new DerSequence(Asn1Object.FromByteArray(aiaExtension.RawData));
 
-                DerObjectIdentifier instance = new DerObjectIdentifier("1.3.6.1.5.5.7.48.1");
-                IEnumerator enumerator = ((Asn1Sequence)asn1Object).GetEnumerator();
+                DerObjectIdentifier ocspOid = AccessDescription.IdADOcsp;
+                IEnumerator enumerator = asn1Object.GetEnumerator();
 
                 while (enumerator.MoveNext())
                 {
@@ -437,24 +431,24 @@ namespace Xades
                             return null;
                         }
 
-                        DerObjectIdentifier resultT1 = DerObjectIdentifier.GetInstance(accessDescription[0].ToAsn1Object());
+                        DerObjectIdentifier accessMethod = DerObjectIdentifier.GetInstance(accessDescription[0].ToAsn1Object());
                         if (accessDescription.Count == 3)
                         {
                             DerBoolean.GetInstance(accessDescription[1].ToAsn1Object());
                         }
 
-                        Asn1OctetString resultT4 = Asn1OctetString.GetInstance(accessDescription[accessDescription.Count - 1].ToAsn1Object());
+                        Asn1OctetString accessLocation = Asn1OctetString.GetInstance(accessDescription[accessDescription.Count - 1].ToAsn1Object());
 
-                        System.Text.ASCIIEncoding asen = new System.Text.ASCIIEncoding();
-                        String msjTest = asen.GetString(resultT4.GetOctets());
-                        if (instance.Equals(resultT1))
+                        System.Text.ASCIIEncoding ascii = new System.Text.ASCIIEncoding();
+                        String url = ascii.GetString(accessLocation.GetOctets());
+                        if (ocspOid.Equals(accessMethod))
                         {
-                            return msjTest;
+                            return url;
                         }
                     }
                 }
             }
-            catch (Exception exception)
+            catch (Exception)
             {
                 throw new Exception(Consts.ErrorOIDOCSP);
             }
@@ -465,10 +459,10 @@ namespace Xades
         public static void getOCSPStatus(X509Certificate2 issuer, X509Certificate2 cert, string serviceAddr, XmlDocument xmlDoc)
         {
             OcspResp ocspResp = null;
-            X509Certificate x509Certificate = Utils.ReadCertificate(issuer);
-            X509Certificate x509Certificate1 = Utils.ReadCertificate(cert);
+            X509Certificate issuerCert = Utils.ReadCertificate(issuer);
+            X509Certificate certificate = Utils.ReadCertificate(cert);
 
-            CertificateID certificateID = new CertificateID("1.3.14.3.2.26", x509Certificate, x509Certificate1.SerialNumber);
+            CertificateID certificateID = new CertificateID(CertificateID.HashSha1, issuerCert, certificate.SerialNumber);
             try
             {
                 OcspReqGenerator ocspReqGenerator = new OcspReqGenerator();
@@ -480,31 +474,30 @@ namespace Xades
                 httpWebRequest.ContentType = Consts.APLICACIONOCSPREQUEST;
                 httpWebRequest.Method = Consts.POST;
                 Stream requestStream = httpWebRequest.GetRequestStream();
-                requestStream.Write(encoded, 0, (int)encoded.Length);
+                requestStream.Write(encoded, 0, encoded.Length);
                 requestStream.Close();
                 WebResponse response = httpWebRequest.GetResponse();
                 Stream responseStream = response.GetResponseStream();
                 MemoryStream memoryStream = new MemoryStream();
-                byte[] numArray = new byte[1024];
-                for (int i = responseStream.Read(numArray, 0, (int)numArray.Length); i > 0; i = responseStream.Read(numArray, 0, (int)numArray.Length))
+                byte[] buffer = new byte[1024];
+                for (int i = responseStream.Read(buffer, 0, buffer.Length); i > 0; i = responseStream.Read(buffer, 0, buffer.Length))
                 {
-                    memoryStream.Write(numArray, 0, i);
+                    memoryStream.Write(buffer, 0, i);
                 }
 
-                byte[] numArray1 = memoryStream.ToArray();
-                ocspResp = new OcspResp(numArray1);
+                ocspResp = new OcspResp(memoryStream.ToArray());
             }
-            catch (Exception exception)
+            catch (Exception)
             {
                 throw new Exception(Consts.ErrorCheckOnLineOCSP);
             }
 
             switch (ocspResp.Status)
             {
-                case 0:
+                case OcspRespStatus.Successful:
                     {
                         BasicOcspResp responseObject = (BasicOcspResp)ocspResp.GetResponseObject();
-                        if (!VerificarFirmaOCSP(responseObject, x509Certificate))
+                        if (!VerificarFirmaOCSP(responseObject, issuerCert))
                         {
                             throw new Exception(Consts.ErrorCheckOnLineOCSP);
                         }
@@ -525,12 +518,12 @@ namespace Xades
                         {
                             if (certStatus is RevokedStatus)
                             {
-                                DateTime dateTime = Utils.ObtenerfechaFirma(xmlDoc);
-                                if (dateTime == DateTime.MinValue)
+                                DateTime fechaFirma = Utils.ObtenerfechaFirma(xmlDoc);
+                                if (fechaFirma == DateTime.MinValue)
                                 {
                                     throw new Exception(Consts.ErrorCertificateRevoked);
                                 }
-                                else if (((RevokedStatus)certStatus).RevocationTime <= dateTime)
+                                else if (((RevokedStatus)certStatus).RevocationTime <= fechaFirma)
                                 {
                                     throw new Exception(Consts.ErrorCertificateRevoked);
                                 }
@@ -548,23 +541,23 @@ namespace Xades
 
                         break;
                     }
-                case 1:
+                case OcspRespStatus.MalformedRequest:
                     {
                         throw new Exception(Consts.ErrorCheckOnLineOCSP);
                     }
-                case 2:
+                case OcspRespStatus.InternalError:
                     {
                         throw new Exception(Consts.ErrorCheckOnLineOCSP);
                     }
-                case 3:
+                case OcspRespStatus.TryLater:
                     {
                         throw new Exception(Consts.ErrorCheckOnLineOCSP);
                     }
-                case 5:
+                case OcspRespStatus.SigRequired:
                     {
                         throw new Exception(Consts.ErrorCheckOnLineOCSP);
                     }
-                case 6:
+                case OcspRespStatus.Unauthorized:
                     {
                         throw new Exception(Consts.ErrorCheckOnLineOCSP);
                     }
@@ -621,29 +614,29 @@ namespace Xades
 
         public static List<string> getAIACRL(X509Certificate2 cert)
         {
-            List<string> strs;
+            List<string> urls;
             try
             {
-                X509Extension aIAExtension = null;
+                X509Extension crlExtension = null;
                 X509ExtensionEnumerator enumerator = cert.Extensions.GetEnumerator();
                 while (enumerator.MoveNext())
                 {
                     X509Extension current = enumerator.Current;
-                    if (current.Oid.Value == "2.5.29.31")
+                    if (current.Oid.Value == X509Extensions.CrlDistributionPoints.Id)
                     {
-                        aIAExtension = current;
+                        crlExtension = current;
                     }
                 }
 
-                if (aIAExtension == null)
+                if (crlExtension == null)
                 {
                     throw new Exception();
                 }
                 else
                 {
-                    DerSequence asn1Object = new DerSequence(Asn1Object.FromByteArray(aIAExtension.RawData));
+                    DerSequence asn1Object = new DerSequence(Asn1Object.FromByteArray(crlExtension.RawData));
 
-                    List<string> strs1 = new List<string>();
+                    urls = new List<string>();
                     foreach (DistributionPoint distributionPoint in CrlDistPoint.GetInstance(asn1Object[0]).GetDistributionPoints())
                     {
                         if (distributionPoint.DistributionPointName != null && distributionPoint.DistributionPointName.PointType == DistributionPointName.FullName)
@@ -652,101 +645,95 @@ namespace Xades
                             {
                                 if (generalName.TagNo == GeneralName.UniformResourceIdentifier)
                                 {
-                                    strs1.Add(DerIA5String.GetInstance(generalName.Name).GetString());
+                                    urls.Add(DerIA5String.GetInstance(generalName.Name).GetString());
                                 }
                             }
                         }
                     }
-
-                    strs = strs1;
                 }
             }
-            catch (Exception exception)
+            catch (Exception)
             {
                 throw new Exception(Consts.ErrorOIDCRL);
             }
 
-            return strs;
+            return urls;
         }
 
         public static DateTime ObtenerfechaFirma(XmlDocument xmlDoc)
         {
-            DateTime minValue;
+            DateTime fechaFirma;
             XmlElement xmlElement = (XmlElement)xmlDoc.DocumentElement.GetElementsByTagName(Consts.SigningTime).Item(0);
             if (xmlElement == null)
             {
-                xmlElement = (XmlElement)xmlDoc.DocumentElement.GetElementsByTagName(string.Concat("xades:", Consts.SigningTime)).Item(0);
+                xmlElement = (XmlElement)xmlDoc.DocumentElement.GetElementsByTagName("xades:" + Consts.SigningTime).Item(0);
             }
 
             if (xmlElement != null)
             {
-                minValue = DateTime.Parse(xmlElement.InnerText);
+                fechaFirma = DateTime.Parse(xmlElement.InnerText);
             }
             else
             {
-                minValue = DateTime.MinValue;
+                fechaFirma = DateTime.MinValue;
             }
 
-            return minValue;
+            return fechaFirma;
         }
 
         public static X509Certificate2 GetCertificate()
         {
-            X509Certificate2 item = null;
-            X509Certificate2Collection x509Certificate2Collections = X509Certificate2UI.SelectFromCollection(Utils.GetAll(), "Certificados", "Seleccione el certificado para firmar", X509SelectionFlag.SingleSelection);
-            if (x509Certificate2Collections.Count > 0)
+            X509Certificate2 certificado = null;
+            X509Certificate2Collection seleccion = X509Certificate2UI.SelectFromCollection(Utils.GetAll(), "Certificados", "Seleccione el certificado para firmar", X509SelectionFlag.SingleSelection);
+            if (seleccion.Count > 0)
             {
-                X509Certificate2Enumerator enumerator = x509Certificate2Collections.GetEnumerator();
+                X509Certificate2Enumerator enumerator = seleccion.GetEnumerator();
                 enumerator.MoveNext();
-                item = enumerator.Current;
+                certificado = enumerator.Current;
             }
 
-            return item;
+            return certificado;
         }
 
         public static X509Certificate2Collection GetAll()
         {
-            X509Certificate2Collection x509Certificate2Collections1;
-            int i;
-            X509Extension extension;
-            X509KeyUsageExtension x509KeyUsageExtension;
+            X509Certificate2Collection certificadosFirma;
             try
             {
                 X509Store x509Store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                 x509Store.Open(OpenFlags.OpenExistingOnly);
                 X509Certificate2Collection certificates = x509Store.Certificates;
-                X509Certificate2Collection x509Certificate2Collections2 = new X509Certificate2Collection();
-                for (i = 0; i < certificates.Count; i++)
+                certificadosFirma = new X509Certificate2Collection();
+                for (int i = 0; i < certificates.Count; i++)
                 {
                     X509ExtensionEnumerator enumerator = certificates[i].Extensions.GetEnumerator();
                     while (enumerator.MoveNext())
                     {
-                        extension = enumerator.Current;
-                        if (extension.Oid.Value == "2.5.29.15")
+                        X509Extension extension = enumerator.Current;
+                        if (extension.Oid.Value == X509Extensions.KeyUsage.Id)
                         {
-                            x509KeyUsageExtension = (X509KeyUsageExtension)extension;
-                            if ((x509KeyUsageExtension.KeyUsages & X509KeyUsageFlags.DigitalSignature) == X509KeyUsageFlags.DigitalSignature)
+                            X509KeyUsageExtension keyUsage = (X509KeyUsageExtension)extension;
+                            if ((keyUsage.KeyUsages & X509KeyUsageFlags.DigitalSignature) == X509KeyUsageFlags.DigitalSignature)
                             {
-                                x509Certificate2Collections2.Add((X509Certificate2)certificates[i]);
+                                certificadosFirma.Add(certificates[i]);
                             }
                         }
                     }
                 }
 
                 x509Store.Close();
-                x509Certificate2Collections1 = x509Certificate2Collections2;
             }
-            catch (CryptographicException cryptographicException)
+            catch (CryptographicException)
             {
-                x509Certificate2Collections1 = null;
+                certificadosFirma = null;
             }
 
-            return x509Certificate2Collections1;
+            return certificadosFirma;
         }
 
         public static X509Certificate2 BuscarCertificadoPorDN(string dn)
         {
-            bool flag = false;
+            bool encontrado = false;
 
             try
             {
@@ -754,20 +741,20 @@ namespace Xades
                 x509Store.Open(OpenFlags.ReadOnly);
                 X509Certificate2Collection certificates = x509Store.Certificates;
                 X509Certificate2Enumerator enumerator = certificates.GetEnumerator();
-                X509Certificate2 cerAutoridad = null;
-                while (enumerator.MoveNext() && !flag)
+                X509Certificate2 certificado = null;
+                while (enumerator.MoveNext() && !encontrado)
                 {
                     if (enumerator.Current.Subject.Equals(dn))
                     {
-                        cerAutoridad = enumerator.Current;
-                        flag = true;
+                        certificado = enumerator.Current;
+                        encontrado = true;
                     }
                 }
 
                 x509Store.Close();
-                return cerAutoridad;
+                return certificado;
             }
-            catch (Exception exception)
+            catch (Exception)
             {
                 throw new Exception(Consts.ErrorCheckCertificate);
             }
@@ -829,85 +816,84 @@ namespace Xades
 
         public static X509Certificate2 getCertificado(XmlDocument xmlDoc)
         {
-            XmlElement item = (XmlElement)xmlDoc.DocumentElement.GetElementsByTagName(Consts.X509Certificate).Item(0);
-            X509Certificate2 xX509Certificate = null;
+            XmlElement xmlCert = (XmlElement)xmlDoc.DocumentElement.GetElementsByTagName(Consts.X509Certificate).Item(0);
+            X509Certificate2 certificado = null;
 
-            if (item == null)
+            if (xmlCert == null)
             {
-                item = (XmlElement)xmlDoc.DocumentElement.GetElementsByTagName("ds:" + Consts.X509Certificate).Item(0);
+                xmlCert = (XmlElement)xmlDoc.DocumentElement.GetElementsByTagName("ds:" + Consts.X509Certificate).Item(0);
             }
 
-            if (item == null)
+            if (xmlCert == null)
             {
                 throw new Exception(Consts.NodeX509CertificateNotExist);
             }
 
             try
             {
-                byte[] rawData = Convert.FromBase64String(item.FirstChild.Value);
-                X509CertificateParser x509CertificateParser = new X509CertificateParser();
-                xX509Certificate = new X509Certificate2(rawData);
+                byte[] rawData = Convert.FromBase64String(xmlCert.FirstChild.Value);
+                certificado = new X509Certificate2(rawData);
             }
-            catch (Exception exception)
+            catch (Exception ex)
             {
-                throw exception;
+                throw ex;
             }
 
-            return xX509Certificate;
+            return certificado;
         }
 
         public static List<X509Certificate2> GetCertificatesList(XmlDocument xmlDoc)
         {
-            List<X509Certificate2> x509Certificate2s = new List<X509Certificate2>();
-            XmlElement item = (XmlElement)xmlDoc.DocumentElement.GetElementsByTagName(Consts.X509Certificate).Item(0);
-            if (item == null)
+            List<X509Certificate2> listaCertificados = new List<X509Certificate2>();
+            XmlElement xmlCert = (XmlElement)xmlDoc.DocumentElement.GetElementsByTagName(Consts.X509Certificate).Item(0);
+            if (xmlCert == null)
             {
-                item = (XmlElement)xmlDoc.DocumentElement.GetElementsByTagName(string.Concat("ds:", Consts.X509Certificate)).Item(0);
-                if (item == null)
+                xmlCert = (XmlElement)xmlDoc.DocumentElement.GetElementsByTagName("ds:" + Consts.X509Certificate).Item(0);
+                if (xmlCert == null)
                 {
                     throw new Exception(Consts.NodeX509CertificateNotExist);
                 }
             }
 
-            byte[] numArray = Convert.FromBase64String(item.FirstChild.Value);
-            X509Certificate2 x509Certificate2 = new X509Certificate2(numArray);
-            while (!x509Certificate2.Issuer.Equals(x509Certificate2.Subject))
+            byte[] certByte = Convert.FromBase64String(xmlCert.FirstChild.Value);
+            X509Certificate2 certificado = new X509Certificate2(certByte);
+            while (!certificado.Issuer.Equals(certificado.Subject))
             {
-                x509Certificate2 = Utils.BuscarCertificado(x509Certificate2);
-                if (x509Certificate2 == null)
+                certificado = Utils.BuscarCertificado(certificado);
+                if (certificado == null)
                 {
                     throw new Exception(Consts.CertificateIsNotTrust);
                 }
 
-                x509Certificate2s.Add(x509Certificate2);
+                listaCertificados.Add(certificado);
             }
 
-            return x509Certificate2s;
+            return listaCertificados;
         }
 
         public static bool addCRLList(X509Certificate2 certificado, List<X509Crl> listaCRL)
         {
-            List<string> list = null;
-            byte[] numArray = null;
+            List<string> urlsCRL = null;
+            byte[] bytesCRL = null;
             try
             {
-                list = getAIACRL(certificado);
-                for (int i = 0; i < list.Count; i++)
+                urlsCRL = getAIACRL(certificado);
+                for (int i = 0; i < urlsCRL.Count; i++)
                 {
                     try
                     {
-                        WebRequest webRequest = WebRequest.Create(list.ElementAt<string>(i));
+                        WebRequest webRequest = WebRequest.Create(urlsCRL.ElementAt(i));
                         webRequest.Timeout = 25000;
                         WebResponse response = webRequest.GetResponse();
-                        numArray = Utils.ReadFully(response.GetResponseStream(), 0);
+                        bytesCRL = Utils.ReadFully(response.GetResponseStream(), 0);
 
                         X509CrlParser x509CrlParser = new X509CrlParser();
-                        X509Crl x509Crl = x509CrlParser.ReadCrl(numArray);
-                        listaCRL.Add(x509Crl);
+                        X509Crl crl = x509CrlParser.ReadCrl(bytesCRL);
+                        listaCRL.Add(crl);
                         return true;
 
                     }
-                    catch (Exception exception4)
+                    catch (Exception)
                     {
                     }
                 }
@@ -916,7 +902,7 @@ namespace Xades
 
             }
 
-            catch (Exception exception)
+            catch (Exception)
             {
                 return false;
             }
@@ -926,19 +912,19 @@ namespace Xades
         {
 
             X509Certificate2 certificadoAlmacen = BuscarCertificado(certificado);
-            string aIAOCSP;
+            string urlOCSP;
             try
             {
-                aIAOCSP = Utils.getAIAOCSP(certificado);
+                urlOCSP = Utils.getAIAOCSP(certificado);
             }
-            catch (Exception exception)
+            catch (Exception ex)
             {
-                throw exception;
+                throw ex;
             }
 
-            if (aIAOCSP != "")
+            if (urlOCSP != "")
             {
-                if (aIAOCSP != null)
+                if (urlOCSP != null)
                 {
                     if (certificado == null)
                     {
@@ -950,35 +936,34 @@ namespace Xades
                         {
                             OcspResp ocspResp = null;
 
-                            X509Certificate x509Certificate = Utils.ReadCertificate(certificadoAlmacen);
+                            X509Certificate ocspIssuer = Utils.ReadCertificate(certificadoAlmacen);
 
-                            X509Certificate x509Certificate1 = Utils.ReadCertificate(certificado);
+                            X509Certificate subjectCert = Utils.ReadCertificate(certificado);
 
-                            CertificateID certificateID = new CertificateID("1.3.14.3.2.26", x509Certificate, x509Certificate1.SerialNumber);
+                            CertificateID certificateID = new CertificateID(CertificateID.HashSha1, ocspIssuer, subjectCert.SerialNumber);
                             try
                             {
                                 OcspReqGenerator ocspReqGenerator = new OcspReqGenerator();
                                 ocspReqGenerator.AddRequest(certificateID);
                                 OcspReq ocspReq = ocspReqGenerator.Generate();
                                 byte[] encoded = ocspReq.GetEncoded();
-                                Uri uri = new Uri(aIAOCSP);
+                                Uri uri = new Uri(urlOCSP);
                                 HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(uri);
                                 httpWebRequest.ContentType = Consts.APLICACIONOCSPREQUEST;
                                 httpWebRequest.Method = Consts.POST;
                                 Stream requestStream = httpWebRequest.GetRequestStream();
-                                requestStream.Write(encoded, 0, (int)encoded.Length);
+                                requestStream.Write(encoded, 0, encoded.Length);
                                 requestStream.Close();
                                 WebResponse response = httpWebRequest.GetResponse();
                                 Stream responseStream = response.GetResponseStream();
                                 MemoryStream memoryStream = new MemoryStream();
-                                byte[] numArray = new byte[1024];
-                                for (int i = responseStream.Read(numArray, 0, (int)numArray.Length); i > 0; i = responseStream.Read(numArray, 0, (int)numArray.Length))
+                                byte[] buffer = new byte[1024];
+                                for (int i = responseStream.Read(buffer, 0, buffer.Length); i > 0; i = responseStream.Read(buffer, 0, buffer.Length))
                                 {
-                                    memoryStream.Write(numArray, 0, i);
+                                    memoryStream.Write(buffer, 0, i);
                                 }
 
-                                byte[] numArray1 = memoryStream.ToArray();
-                                ocspResp = new OcspResp(numArray1);
+                                ocspResp = new OcspResp(memoryStream.ToArray());
                                 if (ocspResp.Status != OcspRespStatus.Successful)
                                 {
                                     return false;
@@ -986,17 +971,17 @@ namespace Xades
                                 listaOCSP.Add(ocspResp);
                                 return true;
                             }
-                            catch (Exception exception1)
+                            catch (Exception)
                             {
 
                                 throw new Exception(Consts.ErrorCheckOnLineOCSP);
                             }
                         }
-                        catch (Exception exception2)
+                        catch (Exception ex)
                         {
 
 
-                            throw exception2;
+                            throw ex;
                         }
                     }
                 }
@@ -1011,28 +996,28 @@ namespace Xades
                 Utils.ValidationXLStructure(xmlDoc);
                 return "XADES-XL";
             }
-            catch (Exception exception1)
+            catch (Exception)
             {
                 try
                 {
                     Utils.ValidationXStructure(xmlDoc);
                     return "XADES-X";
                 }
-                catch (Exception exception)
+                catch (Exception)
                 {
                     try
                     {
                         Utils.ValidationCStructure(xmlDoc);
                         return "XADES-C";
                     }
-                    catch (Exception exception2)
+                    catch (Exception)
                     {
                         try
                         {
                             Utils.ValidationTStructure(xmlDoc);
                             return "XADES-T";
                         }
-                        catch (Exception exception3)
+                        catch (Exception)
                         {
                             return "XADES-EPES";
                         }
@@ -1049,7 +1034,7 @@ namespace Xades
             XmlElement item = (XmlElement)elementsByTagName.Item(0);
             if (item == null)
             {
-                elementsByTagName = xmlDocument.DocumentElement.GetElementsByTagName(string.Concat("xades:", Consts.SignatureTimeStamp));
+                elementsByTagName = xmlDocument.DocumentElement.GetElementsByTagName("xades:" + Consts.SignatureTimeStamp);
                 item = (XmlElement)elementsByTagName.Item(0);
             }
 
@@ -1068,7 +1053,7 @@ namespace Xades
             XmlElement item = (XmlElement)elementsByTagName.Item(0);
             if (item == null)
             {
-                elementsByTagName = xmlDocument.DocumentElement.GetElementsByTagName(string.Concat("xades:", Consts.CompleteCertificateRefs));
+                elementsByTagName = xmlDocument.DocumentElement.GetElementsByTagName("xades:" + Consts.CompleteCertificateRefs);
                 item = (XmlElement)elementsByTagName.Item(0);
             }
 
@@ -1081,7 +1066,7 @@ namespace Xades
             item = (XmlElement)elementsByTagName.Item(0);
             if (item == null)
             {
-                elementsByTagName = xmlDocument.DocumentElement.GetElementsByTagName(string.Concat("xades:", Consts.CompleteRevocationRefs));
+                elementsByTagName = xmlDocument.DocumentElement.GetElementsByTagName("xades:" + Consts.CompleteRevocationRefs);
                 item = (XmlElement)elementsByTagName.Item(0);
             }
 
@@ -1100,7 +1085,7 @@ namespace Xades
             XmlElement item = (XmlElement)elementsByTagName.Item(0);
             if (item == null)
             {
-                elementsByTagName = xmlDocument.DocumentElement.GetElementsByTagName(string.Concat("xades:", Consts.SigAndRefsTimeStamp));
+                elementsByTagName = xmlDocument.DocumentElement.GetElementsByTagName("xades:" + Consts.SigAndRefsTimeStamp);
                 item = (XmlElement)elementsByTagName.Item(0);
             }
 
@@ -1110,7 +1095,7 @@ namespace Xades
                 item = (XmlElement)elementsByTagName.Item(0);
                 if (item == null)
                 {
-                    elementsByTagName = xmlDocument.DocumentElement.GetElementsByTagName(string.Concat("xades:", Consts.RefsOnlyTimeStamp));
+                    elementsByTagName = xmlDocument.DocumentElement.GetElementsByTagName("xades:" + Consts.RefsOnlyTimeStamp);
                     item = (XmlElement)elementsByTagName.Item(0);
                 }
 
@@ -1130,7 +1115,7 @@ namespace Xades
             XmlElement item = (XmlElement)elementsByTagName.Item(0);
             if (item == null)
             {
-                elementsByTagName = xmlDocument.DocumentElement.GetElementsByTagName(string.Concat("xades:", Consts.CertificateValues));
+                elementsByTagName = xmlDocument.DocumentElement.GetElementsByTagName("xades:" + Consts.CertificateValues);
                 item = (XmlElement)elementsByTagName.Item(0);
             }
 
@@ -1143,7 +1128,7 @@ namespace Xades
             item = (XmlElement)elementsByTagName.Item(0);
             if (item == null)
             {
-                elementsByTagName = xmlDocument.DocumentElement.GetElementsByTagName(string.Concat("xades:", Consts.RevocationValues));
+                elementsByTagName = xmlDocument.DocumentElement.GetElementsByTagName("xades:" + Consts.RevocationValues);
                 item = (XmlElement)elementsByTagName.Item(0);
             }
 
