@@ -21,7 +21,6 @@ namespace ManifestCustomActions
         private Uri deploymentManifestLocation;
         private string documentLocation;
         private string assemblyLocation;
-        private string targetLocation;
         private static string templateKey = "<RSAKeyValue><Modulus>vy3FWTWKELA8oXaQ5r1A2RHqWwcPMohtgKKPleNKSio+NPDRr+M+vpHq0I81MEH1mVNZhFh1tG32AdRy6UaA2qeSfLtb5rY5HlIkK0eLuocKx7SAOnsZBTyQpZeN0dY3CmJ70ofnSj0Ue4W51T3SzaHh5SZtxORwLlKrQPLT+W8=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
         private static string appKey = "<RSAKeyValue><Modulus>vy3FWTWKELA8oXaQ5r1A2RHqWwcPMohtgKKPleNKSio+NPDRr+M+vpHq0I81MEH1mVNZhFh1tG32AdRy6UaA2qeSfLtb5rY5HlIkK0eLuocKx7SAOnsZBTyQpZeN0dY3CmJ70ofnSj0Ue4W51T3SzaHh5SZtxORwLlKrQPLT+W8=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
 

@@ -29,12 +29,12 @@ namespace Xades
         private void addCompleteRevocationRefs(XmlDocument xmlDoc, List<X509Certificate2> listaCertificados)
         {
 
-            XmlElement X509Certificate = (XmlElement)xmlDoc.DocumentElement.GetElementsByTagName(Consts.X509Certificate).Item(0);
-            if (X509Certificate == null)
+            XmlElement x509CertificateElement = (XmlElement)xmlDoc.DocumentElement.GetElementsByTagName(Consts.X509Certificate).Item(0);
+            if (x509CertificateElement == null)
             {
-                X509Certificate = (XmlElement)xmlDoc.DocumentElement.GetElementsByTagName("ds:" + Consts.X509Certificate).Item(0);
-                if (X509Certificate == null) {
-                    throw (new System.Exception(Consts.NodeX509CertificateNotExist));
+                x509CertificateElement = (XmlElement)xmlDoc.DocumentElement.GetElementsByTagName("ds:" + Consts.X509Certificate).Item(0);
+                if (x509CertificateElement == null) {
+                    throw new System.Exception(Consts.NodeX509CertificateNotExist);
                 }
             }
             
@@ -57,7 +57,7 @@ namespace Xades
             unsignedSignatureProperties.AppendChild(completeRevocationRefs);
 
             //Convertimos el certificado a X509Certificate2
-            byte[] cert = Convert.FromBase64String(X509Certificate.FirstChild.Value);
+            byte[] cert = Convert.FromBase64String(x509CertificateElement.FirstChild.Value);
             X509Certificate2 MyCert = new X509Certificate2(cert);
 
             //Añadimos el certificado a las listas CRL u OCSP
@@ -70,7 +70,7 @@ namespace Xades
             }
             
             if (listaCRL.Count < 1 && listaOCSP.Count < 1) {
-                throw (new Exception(Consts.ErrorCRLOCSPNotFound));
+                throw new Exception(Consts.ErrorCRLOCSPNotFound);
             }
 
             for (int i = 0; i < listaOCSP.Count; i++) {
@@ -122,7 +122,7 @@ namespace Xades
 
                        listaCRL.Add(crl);
                        return true;
-                    }catch (Exception e){
+                    }catch (Exception){
                        //pasamos a la siguiente lista
                     }
                 }
@@ -136,7 +136,7 @@ namespace Xades
             {
                 String ocspUrl = getAIAOCSP(certificado);
             
-                if (ocspUrl != "" && ocspUrl != null && certificado != null && certificado != null)
+                if (ocspUrl != "" && ocspUrl != null && certificado != null)
                 {
                     try
                     {
@@ -144,7 +144,7 @@ namespace Xades
 
                         X509Certificate ocspIssuer = Utils.ReadCertificate(emisor);
                         X509Certificate subjectCert = Utils.ReadCertificate(certificado);
-                        CertificateID id = new CertificateID("1.3.14.3.2.26", ocspIssuer, subjectCert.SerialNumber);
+                        CertificateID id = new CertificateID(CertificateID.HashSha1, ocspIssuer, subjectCert.SerialNumber);
 
                         //Realizamos la consulta al OCSPServer
                         try
@@ -156,9 +156,9 @@ namespace Xades
 
                             byte[] reqDer = req.GetEncoded();
 
-                            Uri urlCripted = new Uri(ocspUrl);
+                            Uri ocspUri = new Uri(ocspUrl);
 
-                            HttpWebRequest Http = (HttpWebRequest)WebRequest.Create(urlCripted);
+                            HttpWebRequest Http = (HttpWebRequest)WebRequest.Create(ocspUri);
 
                             Http.ContentType = Consts.APLICACIONOCSPREQUEST;
 
@@ -196,13 +196,13 @@ namespace Xades
 
                             listaOCSP.Add(ocspResponse);
                             return true;
-                        }catch (Exception e) 
+                        }catch (Exception) 
                         {
                             throw new System.Exception(Consts.ErrorCheckOnLineOCSP);
                         }
                     }
                     catch (Exception e) {
-                        throw (e);
+                        throw e;
                     }
                     
                 }
@@ -210,7 +210,7 @@ namespace Xades
             }
             catch (Exception e)
             {
-                throw (e);
+                throw e;
             }
         }
 
@@ -223,7 +223,7 @@ namespace Xades
             //Se crean los nodos
             XmlElement ocspRef = xmlDoc.CreateElement(Consts.OCSPRef, ns);
             XmlElement ocspIdentifier = xmlDoc.CreateElement(Consts.OCSPIdentifier, ns);
-            XmlElement responserID = xmlDoc.CreateElement(Consts.ResponderID, ns);
+            XmlElement responderID = xmlDoc.CreateElement(Consts.ResponderID, ns);
             XmlElement byName = xmlDoc.CreateElement(Consts.ByName, ns);
             XmlElement producedAt = xmlDoc.CreateElement(Consts.ProducedAt, ns);
 
@@ -240,10 +240,10 @@ namespace Xades
             ocspRef.AppendChild(ocspIdentifier);
             ocspRef.AppendChild(digestAlgAndValue);
 
-            ocspIdentifier.AppendChild(responserID);
+            ocspIdentifier.AppendChild(responderID);
             ocspIdentifier.AppendChild(producedAt);
 
-            responserID.AppendChild(byName);
+            responderID.AppendChild(byName);
 
             digestAlgAndValue.AppendChild(digestMethod);
             digestAlgAndValue.AppendChild(digestValue);
@@ -255,7 +255,7 @@ namespace Xades
                 X509Name responder = certificados != null && certificados.Length > 0 ? certificados[0].SubjectDN : OcspBasic.ResponderId.ToAsn1Object().Name;
                 byName.InnerText = Utils.obtenerIssuerName(responder.ToString(false, X509Name.RFC2253Symbols));
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 throw new System.Exception(Consts.DNNotValid);
             }
@@ -316,7 +316,7 @@ namespace Xades
             try
             {
                 issuer.InnerText = Utils.obtenerIssuerName(crl.IssuerDN.ToString());
-            }catch (Exception e){
+            }catch (Exception){
                 throw new System.Exception(Consts.DNNotValid);
             }
 
@@ -377,7 +377,7 @@ namespace Xades
                     X509Extension ocspExtension = null;
                     foreach (X509Extension extension in cert.Extensions)
                     {
-                        if ("1.3.6.1.5.5.7.1.1" == extension.Oid.Value)
+                        if (X509Extensions.AuthorityInfoAccess.Id == extension.Oid.Value)
                         {
                             ocspExtension = extension;
                         }
@@ -388,7 +388,7 @@ namespace Xades
                     // Tomamos el Ocsp de la extension ocspExtension
                     var decode = new DerSequence((Asn1Encodable)Asn1Object.FromByteArray(ocspExtension.RawData));
                     // tomamos el ObjectIdentifier del acceso que contiene la OCSP
-                    DerObjectIdentifier aid = new DerObjectIdentifier("1.3.6.1.5.5.7.48.1");
+                    DerObjectIdentifier aid = AccessDescription.IdADOcsp;
 
                     // Recorremos el Asn1
                     foreach (Asn1Encodable v in Asn1Sequence.GetInstance(decode))
@@ -425,7 +425,7 @@ namespace Xades
                         }
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     throw new System.Exception(Consts.ErrorOIDOCSP);
                 }

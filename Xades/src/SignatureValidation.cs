@@ -138,7 +138,6 @@ namespace Xades
             try
             {
                 byte[] certByte = Convert.FromBase64String(xmlCert.FirstChild.Value);
-                X509CertificateParser x509Parser = new X509CertificateParser();
                 X509Certificate2 cert = new X509Certificate2(certByte);
 
                 Utils.ValidarCertificado(cert, xmlDocument);
@@ -476,7 +475,6 @@ namespace Xades
 
             int actual = 0;
             bool result = true;
-            int cont = 1;
             while (!(listaCertificateValues.ElementAt(actual).Issuer).Equals(listaCertificateValues.ElementAt(actual).Subject)
                 && result != false)
             {
@@ -487,7 +485,6 @@ namespace Xades
                     {
                         result = true;
                         actual = i;
-                        cont++;
                         break;
                     }
                 }
@@ -528,12 +525,12 @@ namespace Xades
                         else
                         {
                             X509CrlParser x509Parser = new X509CrlParser();
-                            X509Crl x509cert = null;
+                            X509Crl crl = null;
                             for (int j = 0; j < xmlRevocationValues.ChildNodes.Item(i).ChildNodes.Count; j++)
                             {
                                 xmlStringCert = xmlRevocationValues.ChildNodes.Item(i).ChildNodes.Item(j).InnerText;
-                                x509cert = x509Parser.ReadCrl(Convert.FromBase64String(xmlStringCert));
-                                listaCRLRevocationValues.Add(x509cert);
+                                crl = x509Parser.ReadCrl(Convert.FromBase64String(xmlStringCert));
+                                listaCRLRevocationValues.Add(crl);
                             }
                         }
 
@@ -548,8 +545,7 @@ namespace Xades
             {
                 throw new Exception(Consts.NodeRevocationValuesNotExist);
             }
-            bool esCuclo = false;
-            esCuclo = false;
+            bool verificado = false;
             for (int i = 0; i < listaOCSPRevocationValues.Count; i++)
             {
                 BasicOcspResp resp = (BasicOcspResp)listaOCSPRevocationValues.ElementAt(i).GetResponseObject();
@@ -570,12 +566,12 @@ namespace Xades
                             throw new Exception(Consts.ErrorOCSPDate);
                         }
 
-                        esCuclo = true;
+                        verificado = true;
                         break;
                     }
                 }
             }
-            if (!esCuclo)
+            if (!verificado)
             {
                 for (int i = 0; i < listaCRLRevocationValues.Count; i++)
                 {
@@ -603,14 +599,14 @@ namespace Xades
                             {
                                 throw new Exception(Consts.ErrorNextUpdateCRL);
                             }
-                            esCuclo = true;
+                            verificado = true;
                             break;
                         }
                     }
                 }
             }
 
-            if (!esCuclo)
+            if (!verificado)
             {
                 throw new Exception(Consts.ErrorRevocationRefsAndValues);
             }

@@ -15,11 +15,11 @@ namespace Xades
         private List<Org.BouncyCastle.X509.X509Crl> listaCRL = new List<Org.BouncyCastle.X509.X509Crl>();
         private List<Org.BouncyCastle.Ocsp.OcspResp> listaOCSP = new List<Org.BouncyCastle.Ocsp.OcspResp>();
 
-        public SignatureXadesX(XmlDocument xmlDoc, String uriDoc, String role, String urlTSA, String user, String password,Boolean dechated, String aplicacion)
+        public SignatureXadesX(XmlDocument xmlDoc, String uriDoc, String role, String urlTSA, String user, String password,Boolean detached, String aplicacion)
         {
             try
             {
-                SignatureXadesC firmaC = new SignatureXadesC(xmlDoc, uriDoc, role, urlTSA, user, password,dechated,aplicacion);
+                SignatureXadesC firmaC = new SignatureXadesC(xmlDoc, uriDoc, role, urlTSA, user, password,detached,aplicacion);
                 if (!firmaC.Correcto)
                 {
                     Correcto = false;
@@ -29,19 +29,19 @@ namespace Xades
                 listaCRL = firmaC.GetCRLList();
                 listaOCSP = firmaC.GetOCSPList();
 
-                SigAndRefsTimeStamp sello = new SigAndRefsTimeStamp(xmlDoc, urlTSA, user, password);
+                new SigAndRefsTimeStamp(xmlDoc, urlTSA, user, password);
                 Correcto = true;
             }
             catch (Exception e)
             {
-                throw(e);
+                throw e;
             }
         }
 
-        public SignatureXadesX(XmlDocument xmlDoc, String uriDoc, String role, String urlTSA, String user, String password, Boolean dechated, X509Certificate2 certificado, String aplicacion)
+        public SignatureXadesX(XmlDocument xmlDoc, String uriDoc, String role, String urlTSA, String user, String password, Boolean detached, X509Certificate2 certificado, String aplicacion)
         {
             try {
-                SignatureXadesC firmaC = new SignatureXadesC(xmlDoc, uriDoc, role, urlTSA, user, password, dechated, certificado, aplicacion);
+                SignatureXadesC firmaC = new SignatureXadesC(xmlDoc, uriDoc, role, urlTSA, user, password, detached, certificado, aplicacion);
                 if (!firmaC.Correcto)
                 {
                     Correcto = false;
@@ -51,20 +51,20 @@ namespace Xades
                 listaCRL = firmaC.GetCRLList();
                 listaOCSP = firmaC.GetOCSPList();
 
-                SigAndRefsTimeStamp sello = new SigAndRefsTimeStamp(xmlDoc, urlTSA, user, password);
+                new SigAndRefsTimeStamp(xmlDoc, urlTSA, user, password);
                 Correcto = true;
             }
             catch (Exception e)
             {
-                throw(e);
+                throw e;
             }
         }
 
-        public SignatureXadesX(XmlDocument xmlDoc, String uriDoc, String role, String urlTSA, String user, String password, Boolean dechated, String uriCertificate, String passwordCertificate, String aplicacion)
+        public SignatureXadesX(XmlDocument xmlDoc, String uriDoc, String role, String urlTSA, String user, String password, Boolean detached, String uriCertificate, String passwordCertificate, String aplicacion)
         {
             try
             {
-                SignatureXadesC firmaC = new SignatureXadesC(xmlDoc, uriDoc, role, urlTSA, user, password,dechated,uriCertificate,passwordCertificate,aplicacion);
+                SignatureXadesC firmaC = new SignatureXadesC(xmlDoc, uriDoc, role, urlTSA, user, password,detached,uriCertificate,passwordCertificate,aplicacion);
 
                 if (!firmaC.Correcto)
                 {
@@ -75,12 +75,12 @@ namespace Xades
                 listaCRL = firmaC.GetCRLList();
                 listaOCSP = firmaC.GetOCSPList();
 
-                SigAndRefsTimeStamp sello = new SigAndRefsTimeStamp(xmlDoc, urlTSA, user, password);
+                new SigAndRefsTimeStamp(xmlDoc, urlTSA, user, password);
                 Correcto = true;
             }
             catch (Exception e)
             {
-                throw(e);
+                throw e;
             }
         }
 

@@ -540,10 +540,7 @@ namespace Xades
         }
         private X509Certificate2 SelectCertificate()
         {
-            X509Certificate2 certificate = Utils.GetCertificate();
-            if (certificate == null)
-                return null;
-            else return certificate;
+            return Utils.GetCertificate();
         }
 
         /// <summary>
