@@ -3,7 +3,7 @@ namespace Xades
     /// <summary>
     /// Carries the human-readable policy description, defaulting to the Facturae policy text.
     /// </summary>
-    class Descriptcion
+    class Description
     {
         public string description = "Política de firma electrónica para facturación electrónica con formato Facturae";
 

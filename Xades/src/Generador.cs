@@ -297,7 +297,7 @@ namespace Xades
         /// <summary>
         /// Variable que almacea el valor de la etiqueta "Description".
         /// </summary>
-        private Descriptcion desc;
+        private Description desc;
 
         /// <summary>
         /// Variable que almacena el valor de la etiqueta "SignaturePolicyId".
@@ -366,7 +366,6 @@ namespace Xades
 
                 this.qualifyingPp_id = doc.CreateAttribute("Id");
                 this.qualifyingPp_target = doc.CreateAttribute("Target");
-                this.signedProperties_Id = doc.CreateAttribute("Id");
                 this.signedProperties_Id = doc.CreateAttribute("Id");
 
                 this.namespaceAttribute = doc.CreateAttribute("xmlns");
@@ -490,7 +489,6 @@ namespace Xades
                 this.qualifyingPp_id = doc.CreateAttribute("Id");
                 this.qualifyingPp_target = doc.CreateAttribute("Target");
                 this.signedProperties_Id = doc.CreateAttribute("Id");
-                this.signedProperties_Id = doc.CreateAttribute("Id");
 
 
 
@@ -587,7 +585,7 @@ namespace Xades
                 this.spide = new SignaturePolicyId();
                 this.spid = new SigPolicyId();
                 this.id = new Identifier();
-                this.desc = new Descriptcion();
+                this.desc = new Description();
                 this.sph = new SigPolicyHash();
 
 
@@ -605,13 +603,13 @@ namespace Xades
                 this.desc.setDescription("Política de firma electrónica para facturación electrónica con formato Facturae");
 
                 this.clrs.setClaimedRole(clr);
-                this.sr.setClaimedRol(clrs);
+                this.sr.setClaimedRoles(clrs);
                 this.sph.setDigestMethod(dm2);
                 this.sph.setDigestValue(dv2);
                 this.spid.setDescription(desc);
-                this.spid.setIdenfier(id);
+                this.spid.setIdentifier(id);
                 this.spide.setSigPolicyId(spid);
-                this.spide.setSigPolicyHast(sph);
+                this.spide.setSigPolicyHash(sph);
                 this.spi.setSignaturePolicyId(spide);
                 this.iss.setX509IssuerName(x509Ina);
                 this.iss.setX509SerialNumber(x509Inu);
@@ -695,7 +693,7 @@ namespace Xades
                 qP.getSignedProperties().getSgnSignatureProp().getSigningCertificate().getCert().getCertDigest().getDigestValue().setdigestValue(Convert.ToBase64String(certificate.GetCertHash()));
                 qP.getSignedProperties().getSgnSignatureProp().getSigningCertificate().getCert().getIssuerSerial().getX509IssuerName().setx509IssuerName(dn);
                 BigInteger bigInt = new BigInteger(Hex.Decode(certificate.GetSerialNumberString()));
-                qP.getSignedProperties().getSgnSignatureProp().getSigningCertificate().getCert().getIssuerSerial().getX509SerialNumber().setx509SerialNumber(((object)bigInt).ToString());
+                qP.getSignedProperties().getSgnSignatureProp().getSigningCertificate().getCert().getIssuerSerial().getX509SerialNumber().setx509SerialNumber(bigInt.ToString());
                 qP.getSignedProperties().getSgnSignatureProp().getSignaturePolicyIdentifier().getSignaturePolicyId().getsigPolicyHash().getDigestValue().setdigestValue(pdfHash.getHashPdf());
                 qP.getSignedProperties().getSgnSignatureProp().getSignerRole().getClaimedRoles().getClaimedRole().setClaimedRole(role);
             }

@@ -14,12 +14,12 @@ namespace Xades
         /// Must be set before signing or verifying a reference to the signed properties object,
         /// because that Id is looked up in this document.
         /// </summary>
-        private XmlDocument pDoc2;
+        private XmlDocument pXmlSignedProperties;
 
-        public XmlDocument doc2
+        public XmlDocument xmlSignedProperties
         {
-            get { return pDoc2; }
-            set { pDoc2 = value; }
+            get { return pXmlSignedProperties; }
+            set { pXmlSignedProperties = value; }
         }
 
         public MySignXml(XmlDocument doc)
@@ -38,7 +38,7 @@ namespace Xades
                 {
                     try
                     {
-                        return base.GetIdElement(doc2, id);
+                        return base.GetIdElement(xmlSignedProperties, id);
                     }
                     catch (Exception)
                     {

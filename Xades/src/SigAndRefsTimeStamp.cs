@@ -51,10 +51,10 @@ namespace Xades
             var cstmValue = string.Empty;
             var ccrValue = string.Empty;
             var crValue = string.Empty;
-            var xmlDoc2 = new XmlDocument();
+            var xmlFragment = new XmlDocument();
             var canonST = new XmlDsigC14NTransform();
 
-            var listName = new List<string>();
+            var namespaces = new List<string>();
             // Collects prefixed namespace declarations from the root, but not the default xmlns,
             // so each fragment is canonicalised with the same namespace context it has in the
             // document.
@@ -62,12 +62,12 @@ namespace Xades
             {
                 if (!xmlDoc.DocumentElement.Attributes[i].Name.Equals("xmlns") &&
                     xmlDoc.DocumentElement.Attributes[i].Name.Contains("xmlns"))
-                    listName.Add(" " + xmlDoc.DocumentElement.Attributes[i].Name + "=\"" +
+                    namespaces.Add(" " + xmlDoc.DocumentElement.Attributes[i].Name + "=\"" +
                                  xmlDoc.DocumentElement.Attributes[i].Value + "\"");
             }
             // Sorting fixes the attribute order of the rebuilt fragments, so the same document
             // always yields the same hashed text.
-            listName.Sort();
+            namespaces.Sort();
 
             // First looks the element up by its unprefixed name, then falls back to the common
             // prefix. Any other prefix is not found and that part is left out of the hash.
@@ -80,15 +80,15 @@ namespace Xades
             {
                 var xmlString =
                     "<SignatureValue xmlns=\"http://www.w3.org/2000/09/xmldsig#\"";
-                for (var i = 0; i < listName.Count; i++)
+                for (var i = 0; i < namespaces.Count; i++)
                 {
-                    xmlString += listName[i];
+                    xmlString += namespaces[i];
                 }
                 // Only the first child's text is used, so the signature value must be a single
                 // text node.
                 xmlString = xmlString + ">" + signElement.ChildNodes[0].Value + "</SignatureValue>";
-                xmlDoc2.LoadXml(xmlString);
-                canonST.LoadInput(xmlDoc2);
+                xmlFragment.LoadXml(xmlString);
+                canonST.LoadInput(xmlFragment);
                 using (StreamReader reader = new StreamReader((Stream)canonST.GetOutput()))
                 {
                     cValue = reader.ReadToEnd();   
@@ -104,14 +104,14 @@ namespace Xades
             {
                 var xmlString =
                     "<SignatureTimeStamp Id=\"SignatureTimeStamp\" xmlns=\"http://uri.etsi.org/01903/v1.3.2#\"";
-                for (var i = 0; i < listName.Count; i++)
+                for (var i = 0; i < namespaces.Count; i++)
                 {
-                    xmlString += listName[i];
+                    xmlString += namespaces[i];
                 }
                 // The whole inner XML is kept, so the token is covered whatever precedes it.
                 xmlString = xmlString + ">" + signElement.InnerXml + "</SignatureTimeStamp>";
-                xmlDoc2.LoadXml(xmlString);
-                canonST.LoadInput(xmlDoc2);
+                xmlFragment.LoadXml(xmlString);
+                canonST.LoadInput(xmlFragment);
                 using (StreamReader reader = new StreamReader((Stream)canonST.GetOutput()))
                 {
                     cstmValue = reader.ReadToEnd();   
@@ -127,13 +127,13 @@ namespace Xades
             {
                 var xmlString =
                     "<CompleteCertificateRefs Id=\"CompleteCertificationRefs\" xmlns=\"http://uri.etsi.org/01903/v1.3.2#\"";
-                for (var i = 0; i < listName.Count; i++)
+                for (var i = 0; i < namespaces.Count; i++)
                 {
-                    xmlString += listName[i];
+                    xmlString += namespaces[i];
                 }
                 xmlString = xmlString + ">" + signElement.ChildNodes[0].OuterXml + "</CompleteCertificateRefs>";
-                xmlDoc2.LoadXml(xmlString);
-                canonST.LoadInput(xmlDoc2);
+                xmlFragment.LoadXml(xmlString);
+                canonST.LoadInput(xmlFragment);
                 using (StreamReader reader = new StreamReader((Stream)canonST.GetOutput()))
                 {
                     ccrValue = reader.ReadToEnd();   
@@ -149,14 +149,14 @@ namespace Xades
             {
                 var xmlString =
                     "<CompleteRevocationRefs Id=\"CompleteRevocationRefs\" xmlns=\"http://uri.etsi.org/01903/v1.3.2#\"";
-                for (var i = 0; i < listName.Count; i++)
+                for (var i = 0; i < namespaces.Count; i++)
                 {
-                    xmlString += listName[i];
+                    xmlString += namespaces[i];
                 }
                 // The whole inner XML is kept, so every revocation reference is covered.
                 xmlString = xmlString + ">" + signElement.InnerXml + "</CompleteRevocationRefs>";
-                xmlDoc2.LoadXml(xmlString);
-                canonST.LoadInput(xmlDoc2);
+                xmlFragment.LoadXml(xmlString);
+                canonST.LoadInput(xmlFragment);
                 using (StreamReader reader = new StreamReader((Stream)canonST.GetOutput()))
                 {
                     crValue = reader.ReadToEnd();

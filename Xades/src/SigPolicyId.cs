@@ -6,20 +6,20 @@ namespace Xades
     class SigPolicyId
     {
         private Identifier identifier;
-        private Descriptcion description;
+        private Description description;
 
         public SigPolicyId()
         {
             identifier = new Identifier();
-            description = new Descriptcion();
+            description = new Description();
         }
 
-        public void setIdenfier(Identifier identifier)
+        public void setIdentifier(Identifier identifier)
         {
             this.identifier = identifier;
         }
 
-        public void setDescription(Descriptcion description)
+        public void setDescription(Description description)
         {
             this.description = description;
         }
@@ -29,7 +29,7 @@ namespace Xades
             return identifier;
         }
 
-        public Descriptcion getDescription()
+        public Description getDescription()
         {
             return description;
         }

@@ -19,7 +19,7 @@ namespace Xades
             this.sigPolicyId = sigPolicyId;
         }
 
-        public void setSigPolicyHast(SigPolicyHash sigPolicyHash)
+        public void setSigPolicyHash(SigPolicyHash sigPolicyHash)
         {
             this.sigPolicyHash = sigPolicyHash;
         }

@@ -413,9 +413,9 @@ namespace Xades
                 {
                     throw new Exception(Consts.ErrorPrivateKey);
                 }
-                // doc2 holds the namespaced copy of the signed properties; MySignXml uses it to
+                // xmlSignedProperties holds the namespaced copy of the signed properties; MySignXml uses it to
                 // resolve and digest the SignedProperties reference.
-                signedXml.doc2 = xmlSignedProperties;
+                signedXml.xmlSignedProperties = xmlSignedProperties;
                 // Add the key to the SignedXml document.
                 signedXml.KeyInfo = keyInfo;
 
@@ -516,7 +516,7 @@ namespace Xades
         /// This overload skips the application check and takes the policy digest as an already
         /// computed Base64 string instead of downloading it.
         /// </summary>
-        public SignatureXadesEpes(XmlDocument xmlDoc, string uriDoc, string role, bool detached, X509Certificate2 certificado, string entidad, string politca)
+        public SignatureXadesEpes(XmlDocument xmlDoc, string uriDoc, string role, bool detached, X509Certificate2 certificado, string entidad, string politica)
         {
             try
             {
@@ -524,11 +524,11 @@ namespace Xades
 
                 XmlDocument xmlSignedProperties = new XmlDocument();
 
-                XmlElement elemSignedPropetriesEpes = getXmlSignedProperties_Epes_Especial(xmlSignedProperties, certificado, role, !detached, xmlDoc, politca);
+                XmlElement elemSignedPropetriesEpes = getXmlSignedProperties_Epes_Especial(xmlSignedProperties, certificado, role, !detached, xmlDoc, politica);
                 xmlSignedProperties.AppendChild(elemSignedPropetriesEpes);
 
                 XmlDocument xmlSignedProperties2 = new XmlDocument();
-                XmlElement elemSignedPropetriesEpes2 = getXmlSignedProperties_Epes_Especial(xmlSignedProperties2, certificado, role, false, xmlDoc, politca);
+                XmlElement elemSignedPropetriesEpes2 = getXmlSignedProperties_Epes_Especial(xmlSignedProperties2, certificado, role, false, xmlDoc, politica);
                 xmlSignedProperties2.AppendChild(elemSignedPropetriesEpes2);
                 DataObject obj = getObjectSignedProperties(xmlSignedProperties2);
                 sign(xmlDoc, uriDoc, xmlSignedProperties, certificado, keyInfo, obj, detached, entidad);
@@ -545,41 +545,41 @@ namespace Xades
             try
             {
                 Reference oRef = new Reference();
-                oRef.Id = "Signature_1_Reference_1";
+                oRef.Id = Consts.REFERENCE_1;
                 oRef.Uri = uriDoc;
 
                 Reference oReference2 = new Reference();
-                oReference2.Id = "Signature_1_Reference_2";
-                oReference2.Type = "http://uri.etsi.org/01903#SignedProperties";
-                oReference2.Uri = "#Signature_1_SignedProperties_1";
+                oReference2.Id = Consts.REFERENCE_2;
+                oReference2.Type = Consts.URI_ETSI_SIGNEDPROPERTIES;
+                oReference2.Uri = Consts.URI_SIGNEDPROPERTIES_1;
 
                 Reference oReference3 = new Reference();
-                oReference3.Id = "Signature_1_Reference_3";
-                oReference3.Uri = "#Signature_1_KeyInfo_1";
+                oReference3.Id = Consts.REFERENCE_3;
+                oReference3.Uri = Consts.URI_KEYINFO_1;
 
                 Reference oReference4 = new Reference();
                 oReference4.Id = "Signature_1_Object_4";
-                oReference4.Uri = "#Signature_1_Object_1";
+                oReference4.Uri = Consts.URI_OBJECT_1;
 
                 DataObject o = new DataObject();
-                o.Id = "Signature_1_Object_1";
+                o.Id = Consts.OBJECT_1;
                 XmlElement xmlAplicacion = xmlDoc.CreateElement("Entidad");
                 xmlAplicacion.InnerText = entidad;
                 o.Data = xmlAplicacion.SelectNodes(".");
 
                 //Rellenamos objeto DataObject que contiene información de la firma
-                obj.Id = "Signature_1_Object_2";
+                obj.Id = Consts.OBJECT_2;
 
                 // Create a SignedXml object.
                 MySignXml signedXml = new MySignXml(xmlDoc);
-                signedXml.SignedInfo.Id = "Signature_1_SignedInfo_1";
-                signedXml.Signature.Id = "Signature_1";
+                signedXml.SignedInfo.Id = Consts.OBJECT_SIGNEDINFO_1;
+                signedXml.Signature.Id = Consts.OBJECT_SIGNATURE_1;
                 signedXml.SigningKey = certificado.PrivateKey;
                 if (signedXml.SigningKey == null)
                 {
                     throw new Exception(Consts.ErrorPrivateKey);
                 }
-                signedXml.doc2 = xmlSignedProperties;
+                signedXml.xmlSignedProperties = xmlSignedProperties;
                 // Add the key to the SignedXml document.
                 signedXml.KeyInfo = keyInfo;
 
@@ -675,7 +675,7 @@ namespace Xades
             xmlQualifier.InnerText = Consts.OIDAsURI;
             xmlIdentifier.InnerText = POLITICA_URI;
             xmlDescription.InnerText = DESCRIPCION;
-            xmldigestMethodAlgorithm.InnerText = "http://www.w3.org/2000/09/xmldsig#sha1";
+            xmldigestMethodAlgorithm.InnerText = Consts.URI_XMLDSIGNSHA1;
             xmlDigestValue.InnerText = politica;
             xmlClaimedRole.InnerText = role;
             //Append

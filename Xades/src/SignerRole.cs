@@ -17,7 +17,7 @@ namespace Xades
             return claimedRoles;
         }
 
-        public void setClaimedRol(ClaimedRoles claimedRoles)
+        public void setClaimedRoles(ClaimedRoles claimedRoles)
         {
             this.claimedRoles = claimedRoles;
         }
